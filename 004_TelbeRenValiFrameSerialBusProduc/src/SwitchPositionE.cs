@@ -1,0 +1,11 @@
+namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
+{
+	/// <summary>
+	/// Generator switch position, set with ISataGenerator.SetSwitch.
+	/// </summary>
+	public enum SwitchPositionE
+	{
+		LoopbackActivation,
+		Test
+	}
+}
