@@ -26,7 +26,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         return false;
       }
 
-      m_StartSetDeEmphasis = new VFValue("Start De-Emphasis", MinDeEmphasisUncalibrated, MinDeEmphasisUncalibrated, -4.0, UnitType.dB);
+      m_StartSetDeEmphasis = new VFValue("Start De-Emphasis", MinDeEmphasisUncalibrated, MinDeEmphasisUncalibrated, -4.0, UnitType.DeEmphasisInDb);
       m_StartSetDeEmphasis.AccessRights.SetValues(VFAccessRights.Editable);
       Properties.Add(m_StartSetDeEmphasis, "The de-emphasis value set initially for this calibration. Will be increased by " + m_StepSize.ToString() + " dB each step.");
 
@@ -113,18 +113,18 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
       // Auswertung
       if (!m_CalTable.CheckMonotony())
       {
-        Result.Value = ProcedureResultType.Error;
+        Result.Value = ProcedureResultType.Failed;
         Log.Critical("Measured De-Emphasis is not monotonic rising. Please check measurement data.");
         return true;
       }
       if (m_CalTable.Count <= 1)
       {
-        Result.Value = ProcedureResultType.Error;
+        Result.Value = ProcedureResultType.Failed;
         Log.Critical("Could not measure enough De-Emphasis data points. Please check connections and re-run calibration!");
         return true;
       }
 
-      Result.Value = ProcedureResultType.Success;
+      Result.Value = ProcedureResultType.Passed;
       // The initial table is only overwritten after both checks pass, so failed runs leave the
       // previous calibration in place.
       m_CalTable.CopyToInitialCalTable();

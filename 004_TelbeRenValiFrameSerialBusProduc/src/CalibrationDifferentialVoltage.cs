@@ -192,7 +192,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     // The table is saved only when it is monotonic and has at least two points.
                     m_CalTable.CopyToInitialCalTable();
                     SaveCalTable(m_CalTable, true);
-                    Result.Value = ProcedureResultType.Success;
+                    Result.Value = ProcedureResultType.Passed;
                 }
             }
 
@@ -285,7 +285,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // calculate time out
             // ------------------
-            timeout = (41520 + 5 * Product.FramedCompNumAligns * 40 + 14) / DataRate;
+            timeout = (41520 + 5 * (int)Product.FramedCompNumAligns * 40 + 14) / DataRate;
 
             // setup scope
             // -----------
@@ -295,16 +295,16 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             System.Threading.Thread.Sleep(50);
             m_Dso.GetChannel(ScopeSourceE.Channel3).SetScale(searchVoltage);
             System.Threading.Thread.Sleep(50);
-            m_Dso.GetFunction(ScopeSourceE.Function1).SetRange(searchVoltage * 4);
+            m_Dso.GetFunction(ScopeSourceE.Math1).SetRange(searchVoltage * 4);
             System.Threading.Thread.Sleep(50);
             m_Dso.GetChannel(ScopeSourceE.Channel4).SetScale(0.1);
             System.Threading.Thread.Sleep(50);
             // Function1 is the difference Channel1 minus Channel3 and is the source that the
             // pattern search reads.
-            m_Dso.SetMathFunction(DsoMathFunctionE.Sub1, DSOFunctionE.Subtract, ScopeSourceE.Channel1, ScopeSourceE.Channel3);
+            m_Dso.SetMathFunction(DsoMathFunctionE.Math1, DSOFunctionE.Subtract, ScopeSourceE.Channel1, ScopeSourceE.Channel3);
 
             VFScopePatternSearchSetup setup = new VFScopePatternSearchSetup("Lonebit");
-            setup.SetAcquisition(searchSpeed, maxAcquires, ScopeSourceE.Function1, ScopeSourceE.Channel4, timeout);
+            setup.SetAcquisition(searchSpeed, maxAcquires, ScopeSourceE.Math1, ScopeSourceE.Channel4, timeout);
             setup.SetSearchPattern(DataRate, tolerance, pattern);
 
             // In offline mode a failed search does not throw, and the edges are then placed
@@ -386,15 +386,15 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_Dso.SetMaskEyeFolding(true);
             m_Dso.SetColorGrade(true);
             m_Dso.SetTimeBaseScale((1 / DataRate / 10) * 1.5);
-            m_Dso.DisplaySource(ScopeSourceE.Function1);
+            m_Dso.DisplaySource(ScopeSourceE.Math1);
 
             if (Product.UseDeEmphasis.Value)
             {
-               m_Dso.SetMaskFoldingBit(MaskFoldingTypeE.MaskOpenedPartially, ScopeSourceE.Function1);
+               m_Dso.SetMaskFoldingBit(MaskFoldingTypeE.MaskOpenedPartially, ScopeSourceE.Math1);
             }
             else
             {
-               m_Dso.SetMaskFoldingBit(MaskFoldingTypeE.MaskOpenedFully, ScopeSourceE.Function1);
+               m_Dso.SetMaskFoldingBit(MaskFoldingTypeE.MaskOpenedFully, ScopeSourceE.Math1);
             }
 
             // Single sweep plus a fixed number of acquisitions gives each point the same sample
@@ -447,16 +447,16 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_Dso.SetTimeBaseScale(5e-7);
             m_Dso.StartAcquiring();
             Product.Oscilloscope.AutoScaleSource(diffVoltage);
-            m_Dso.DisplaySource(ScopeSourceE.Function1);
+            m_Dso.DisplaySource(ScopeSourceE.Math1);
             m_Dso.SetTimeBaseScale((1 / DataRate / 10) * 1.5);
 
             if (Product.UseDeEmphasis.Value)
             {
-                m_Dso.SetMaskFoldingBit(MaskFoldingTypeE.MaskOpenedPartially, ScopeSourceE.Function1);
+                m_Dso.SetMaskFoldingBit(MaskFoldingTypeE.MaskOpenedPartially, ScopeSourceE.Math1);
             }
             else
             {
-                m_Dso.SetMaskFoldingBit(MaskFoldingTypeE.MaskOpenedFully, ScopeSourceE.Function1);
+                m_Dso.SetMaskFoldingBit(MaskFoldingTypeE.MaskOpenedFully, ScopeSourceE.Math1);
             }
             m_Dso.SetColorGrade(true);
             m_Dso.SetMaskEyeFolding(true);
@@ -520,7 +520,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             System.Threading.Thread.Sleep(50);
             m_Dso.GetChannel(ScopeSourceE.Channel3).SetScale(Math.Abs(setAmplitude * pulseWidth / 4));
             System.Threading.Thread.Sleep(50);
-            m_Dso.GetFunction(ScopeSourceE.Function1).SetRange(Math.Abs(4 * setAmplitude * pulseWidth));
+            m_Dso.GetFunction(ScopeSourceE.Math1).SetRange(Math.Abs(4 * setAmplitude * pulseWidth));
 
             // Adjust Histogram
             // ----------------
@@ -579,7 +579,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             System.Threading.Thread.Sleep(20);
             m_Dso.GetChannel(ScopeSourceE.Channel3).SetScale(scaleF1);
             System.Threading.Thread.Sleep(20);
-            m_Dso.GetFunction(ScopeSourceE.Function1).SetRange(scaleC1);
+            m_Dso.GetFunction(ScopeSourceE.Math1).SetRange(scaleC1);
             System.Threading.Thread.Sleep(20);
 
             // Adjust Histogram

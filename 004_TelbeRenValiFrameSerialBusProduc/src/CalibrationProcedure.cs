@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using TelbeRen.ValiFrame.Base;
+using TelbeRen.ValiFrame.Base.Services;
+using Services = TelbeRen.ValiFrame.Base.Services;
 using TelbeRen.ValiFrame.Instruments;
 using TelbeRen.ValiFrame.Sequence;
 using System.IO;
@@ -49,7 +51,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         if (m_UseIsiTrace) SetInterSymbolInterference(IsiLevelUI, true);
         else SetInterSymbolInterference(0, false);
       }
-      if (Station.DataGeneratorType == DataGeneratorE.Internal) SetInternalIsi();
+      if (Station.DataGeneratorType == DataGeneratorE.M8020A) SetInternalIsi();
       return true;
     }
 
@@ -61,8 +63,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
       {
         m_LastCalibrationDate.Value = calTable.TimeStamp;
         InitResultFromCalTable(new VFCalTable[] { calTable });
-        if (calTable.IsValid(false, true)) Result.Value = ProcedureResultType.Pass;
-        else Result.Value = ProcedureResultType.Fail;
+        if (calTable.IsValid(false, true)) Result.Value = ProcedureResultType.Passed;
+        else Result.Value = ProcedureResultType.Failed;
 
         CheckSataIsiChannel(calTable);
         InitGraphTable(true);
@@ -164,9 +166,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
       M8000IsiChannel customChannel;
       switch (m_DataRate)
       {
-        case DataRateE.DataRateGen1: customChannel = Product.SataCustomChannels[0]; break;
-        case DataRateE.DataRateGen2: customChannel = Product.SataCustomChannels[1]; break;
-        case DataRateE.DataRateGen3: customChannel = Product.SataCustomChannels[2]; break;
+        case DataRateE.DataRate1_5G: customChannel = Product.SataCustomChannels[0]; break;
+        case DataRateE.DataRate3G: customChannel = Product.SataCustomChannels[1]; break;
+        case DataRateE.DataRate6G: customChannel = Product.SataCustomChannels[2]; break;
         default: throw new NotSupportedException();
       }
       // Internal ISI is on only with both emulation and an ISI trace. Otherwise it is explicitly

@@ -2,7 +2,6 @@ using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Data;
 using TelbeRen.ValiFrame.Instruments;
 using TelbeRen.ValiFrame.Sequence;
-using TelbeRen.ValiFrame.StandardLibrary.Instruments;
 using System;
 
 namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
@@ -112,8 +111,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             }
 
             // add values to VFShowGraph table
-            SetX(TableName, new VFValue("Set Jitter", m_SetJitter, UnitType.UI));
-            AddY(TableName, "Measured Jitter", new VFValue(measuredJitter, UnitType.UI));
+            SetX(TableName, new VFValue("Set Jitter", m_SetJitter, UnitType.UnitInterval));
+            AddY(TableName, "Measured Jitter", new VFValue(measuredJitter, UnitType.UnitInterval));
 
             FrameGenerator.RjCalTable.Append(m_SetJitter, measuredJitter);
 
@@ -189,8 +188,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             setJitterRange = Math.Ceiling(setJitterRange * 1.1 / 0.05) * 0.05;
             measJitterRange = Math.Ceiling(measJitterRange * 1.1 / 0.05) * 0.05;
 
-            m_GraphTable.DefineXAxis("Set Jitter", 0, setJitterRange, UnitType.UI);
-            m_GraphTable.DefineY1Axis("Measured Jitter", 0, measJitterRange, UnitType.UI);
+            m_GraphTable.DefineXAxis("Set Jitter", 0, setJitterRange, UnitType.UnitInterval);
+            m_GraphTable.DefineY1Axis("Measured Jitter", 0, measJitterRange, UnitType.UnitInterval);
 
             m_GraphTable.AddXColumn("Set Jitter", 0, 8);
             m_GraphTable.AddY1Plot("Measured Jitter", 0, 8, false);
@@ -266,11 +265,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         /// <summary>
         /// The stop level may be set from 0.18 to 0.25 UI, default 0.2 UI.
         /// </summary>
-        private VFValue m_StopMeasuredJitter = new VFValue("Stop Jitter", 0.2, 0.18, 0.25, UnitType.UI);
+        private VFValue m_StopMeasuredJitter = new VFValue("Stop Jitter", 0.2, 0.18, 0.25, UnitType.UnitInterval);
         /// <summary>
         /// The step size may be set from 0.025 to 0.05 UI.
         /// </summary>
-        private VFValue m_StepSizeSetJitter = new VFValue("Jitter Step Size", 0.025, 0.025, 0.05, UnitType.UI);
+        private VFValue m_StepSizeSetJitter = new VFValue("Jitter Step Size", 0.025, 0.025, 0.05, UnitType.UnitInterval);
         private VFInteger m_Transitions = new VFInteger("Transitions", 200000, 10000, 10000000);
         #endregion
     }

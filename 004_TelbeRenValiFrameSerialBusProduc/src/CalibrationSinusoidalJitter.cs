@@ -48,7 +48,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_UseSwitch = false;
 
             // Random Jitter
-            m_RandomJitter = new VFValue("Random Jitter", m_RandomJitterSpec.MaxAbsolute.Value, 0, 0.22, UnitType.UI);
+            m_RandomJitter = new VFValue("Random Jitter", m_RandomJitterSpec.MaxAbsolute.Value, 0, 0.22, UnitType.UnitInterval);
             m_RandomJitter.SetValueAndDefault(0);
             m_RandomJitter.AccessRights.SetValues(VFAccessRights.EditableInExpertMode);
             m_RandomJitter.Description = "The amount of random jitter used during this calibration. This value stays the same for all steps.";
@@ -60,7 +60,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_Transitions.Description = "The number of transitions (0 to 1 and 1 to 0) for the jitter measurement.";
 
             // Step Size
-            m_StepSizeSetJitter = new VFValue("Jitter Step Size", 0.1, 0.1, m_SinusoidalJitterSpec.MaxAbsolute.Value * 0.6, UnitType.UI);
+            m_StepSizeSetJitter = new VFValue("Jitter Step Size", 0.1, 0.1, m_SinusoidalJitterSpec.MaxAbsolute.Value * 0.6, UnitType.UnitInterval);
             m_StepSizeSetJitter.AccessRights.SetValues(VFAccessRights.Editable);
             m_StepSizeSetJitter.Description = "The amount of sinusoidal jitter is increased for each step.";
 
@@ -71,7 +71,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // the largest SJ the generator allows for this random jitter.
             double minStopSJ = Math.Ceiling((m_SinusoidalJitterSpec.MaxAbsolute.Value * 2) / m_StepSizeSetJitter.Value) * m_StepSizeSetJitter.Value;
             minStopSJ = VFMath.Round(minStopSJ, 3, MidpointRounding.AwayFromZero);
-            m_StopSetJitter = new VFValue("Stop Jitter", Math.Min(minStopSJ, maxSJ), m_SinusoidalJitterSpec.MaxAbsolute.Value * 1.2, maxSJ, UnitType.UI);
+            m_StopSetJitter = new VFValue("Stop Jitter", Math.Min(minStopSJ, maxSJ), m_SinusoidalJitterSpec.MaxAbsolute.Value * 1.2, maxSJ, UnitType.UnitInterval);
             m_StopSetJitter.AccessRights.SetValues(VFAccessRights.Editable);
             m_StopSetJitter.Description = "The maximum amount of sinusoidal jitter that is set on the data generator. The calibration procedure will stop "
                 + "before reaching this set value if the measured values already cover the relevant spec range.";
@@ -193,7 +193,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             bool extrapolate = false;
 
             List<double> newRow = new List<double>();
-            SetX(TableName, new VFValue("Set Jitter", m_SetJitterRange.Current, UnitType.UI));
+            SetX(TableName, new VFValue("Set Jitter", m_SetJitterRange.Current, UnitType.UnitInterval));
             for (int freqIndex = 0; freqIndex < m_FrequencyList.Count; freqIndex++)
             {
                 if (Abort)
@@ -217,7 +217,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     }
                 }
                 newRow.Add(jitterValue);
-                AddY(TableName, "Sinusoidal Jitter (" + (m_FrequencyList[freqIndex] / 1000000).ToString() + " MHz)", new VFValue(jitterValue, UnitType.UI));
+                AddY(TableName, "Sinusoidal Jitter (" + (m_FrequencyList[freqIndex] / 1000000).ToString() + " MHz)", new VFValue(jitterValue, UnitType.UnitInterval));
             }
             // Only complete rows enter the cal table, so every stored row has one value per
             // frequency.
@@ -340,8 +340,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // 0.8.
             maxSjCal = Math.Ceiling(maxSjCal / step) * step;
             maxSjMeas = Math.Ceiling(maxSjMeas / step) * step;
-            m_GraphTable.DefineXAxis("Set Jitter", 0, maxSjCal, UnitType.UI, -3, ScaleType.Linear);
-            m_GraphTable.DefineY1Axis("Measured Jitter", 0, maxSjMeas, UnitType.UI, -3, ScaleType.Linear);
+            m_GraphTable.DefineXAxis("Set Jitter", 0, maxSjCal, UnitType.UnitInterval, -3, ScaleType.Linear);
+            m_GraphTable.DefineY1Axis("Measured Jitter", 0, maxSjMeas, UnitType.UnitInterval, -3, ScaleType.Linear);
             m_GraphTable.AddXColumn("Set Jitter", 0, 8);
 
             ArrayList freqList;

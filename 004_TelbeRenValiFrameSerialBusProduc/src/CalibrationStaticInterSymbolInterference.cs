@@ -123,7 +123,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 LoadGraphTableParamToCalParam( m_GraphTable, FrameGenerator.VariableIsiCalTable );
             }
 
-            m_GraphTable.AddFurtherColumn( "Measured ISI", UnitType.UI, -3, 1, 8, false );
+            m_GraphTable.AddFurtherColumn( "Measured ISI", UnitType.UnitInterval, -3, 1, 8, false );
 
             if( !InitTableData( m_GraphTable ) )
             {

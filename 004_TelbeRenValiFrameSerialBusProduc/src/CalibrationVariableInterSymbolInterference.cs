@@ -66,7 +66,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
       // stored.
       measuredIsi = VFMath.Round(measuredIsi, 4, MidpointRounding.AwayFromZero);
       SetX(TableName, new VFValue("Set ISI", m_SetIsi, UnitType.Percentage));
-      AddY(TableName, "Measured ISI", new VFValue(measuredIsi, UnitType.UI));
+      AddY(TableName, "Measured ISI", new VFValue(measuredIsi, UnitType.UnitInterval));
       FrameGenerator.VariableIsiCalTable.Append(m_SetIsi, measuredIsi);
 
       // The step is added before the check, so the limit test applies to the next set value. The
@@ -82,12 +82,12 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
       }
       else if (!FrameGenerator.VariableIsiCalTable.CheckMonotony())
       {
-        Result.Value = ProcedureResultType.Fail;
+        Result.Value = ProcedureResultType.Failed;
         Log.Critical("Measured ISI values are not monotonic rising. Please check measurement data!");
       }
       else if (FrameGenerator.VariableIsiCalTable.Count <= 1)
       {
-        Result.Value = ProcedureResultType.Fail;
+        Result.Value = ProcedureResultType.Failed;
         Log.Critical("Could not measure enough ISI data points. Please check connections and re-run calibration!");
       }
       else
@@ -96,7 +96,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         // so copy it before saving.
         FrameGenerator.VariableIsiCalTable.CopyToInitialCalTable();
         SaveCalTable(FrameGenerator.VariableIsiCalTable);
-        Result.Value = ProcedureResultType.Pass;
+        Result.Value = ProcedureResultType.Passed;
       }
       return true;
     }
@@ -132,7 +132,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         maxTj = m_StopMeasuredIsi + 0.05;
       }
       m_GraphTable.DefineXAxis("Set ISI", 0, maxIsi, UnitType.Percentage, 0);
-      m_GraphTable.DefineY1Axis("Measured ISI", 0, maxTj, UnitType.UI, -3);
+      m_GraphTable.DefineY1Axis("Measured ISI", 0, maxTj, UnitType.UnitInterval, -3);
       m_GraphTable.AddXColumn("Set ISI", 1, 8);
       m_GraphTable.AddY1Plot("Measured ISI", 1, 8);
 

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using TelbeRen.ValiFrame.Base.Services;
-using TelbeRen.ValiFrame.Base.UserInteraction;
+using static TelbeRen.ValiFrame.Base.Services.UserInteraction;
 
 namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct {
 	/// <summary>
@@ -34,11 +34,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct {
 			// Starting with no name keeps both buttons disabled until the user types or picks one.
 			SettingNameComboBox.Text = "";
 
-			DataRateComboBox.Items.Add(Conversion.DataRateEnumToString(DataRateE.DataRate1_5));
-			DataRateComboBox.Items.Add(Conversion.DataRateEnumToString(DataRateE.DataRate3));
-			DataRateComboBox.Items.Add(Conversion.DataRateEnumToString(DataRateE.DataRate6));
+			DataRateComboBox.Items.Add(Conversion.DataRateEnumToString(DataRateE.DataRate1_5G));
+			DataRateComboBox.Items.Add(Conversion.DataRateEnumToString(DataRateE.DataRate3G));
+			DataRateComboBox.Items.Add(Conversion.DataRateEnumToString(DataRateE.DataRate6G));
 			// The list is DropDownList, so this text must match an added item exactly.
-			DataRateComboBox.Text = Conversion.DataRateEnumToString(DataRateE.DataRate1_5);
+			DataRateComboBox.Text = Conversion.DataRateEnumToString(DataRateE.DataRate1_5G);
 		}
 
 		private void UpdateSettingNameComboBoxItems() {

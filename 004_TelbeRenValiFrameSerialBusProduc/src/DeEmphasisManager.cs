@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TelbeRen.ValiFrame.Base;
+using TelbeRen.ValiFrame.Base.Services;
+using Services = TelbeRen.ValiFrame.Base.Services;
 using TelbeRen.ValiFrame.Base.Helpers;
-using TelbeRen.ValiFrame.BinaryData;
 using TelbeRen.ValiFrame.Instruments;
 using TelbeRen.ValiFrame.Logging;
 using TelbeRen.ValiFrame.Sequence;
@@ -70,9 +71,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             VFCalTable1dim minTable;
             // Sata3 and Sata2 get their own tables; any other rate falls through to the Sata1
             // table.
-            if (dataRate == DataRateE.Sata3)
+            if (dataRate == DataRateE.DataRate6G)
                 minTable = (VFCalTable1dim)Station.CalData.GetCalTable(Enum.GetName(typeof(Conversion.CalTableForDataRateMapping), Conversion.CalTableForDataRateMapping.Sata3_DeEmphasis));
-            else if (dataRate == DataRateE.Sata2)
+            else if (dataRate == DataRateE.DataRate3G)
                 minTable = (VFCalTable1dim)Station.CalData.GetCalTable(Enum.GetName(typeof(Conversion.CalTableForDataRateMapping), Conversion.CalTableForDataRateMapping.Sata2_DeEmphasis));
             else
                 minTable = (VFCalTable1dim)Station.CalData.GetCalTable(Enum.GetName(typeof(Conversion.CalTableForDataRateMapping), Conversion.CalTableForDataRateMapping.Sata1_DeEmphasis));
@@ -120,9 +121,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             double maxDeEmphasisCalibrated = MaxDeEmphasisUncalibrated;
             VFCalTable1dim maxTable;
-            if (dataRate == DataRateE.Sata3)
+            if (dataRate == DataRateE.DataRate6G)
                 maxTable = (VFCalTable1dim)Station.CalData.GetCalTable(Enum.GetName(typeof(Conversion.CalTableForDataRateMapping), Conversion.CalTableForDataRateMapping.Sata3_DeEmphasis));
-            else if (dataRate == DataRateE.Sata2)
+            else if (dataRate == DataRateE.DataRate3G)
                 maxTable = (VFCalTable1dim)Station.CalData.GetCalTable(Enum.GetName(typeof(Conversion.CalTableForDataRateMapping), Conversion.CalTableForDataRateMapping.Sata2_DeEmphasis));
             else
                 maxTable = (VFCalTable1dim)Station.CalData.GetCalTable(Enum.GetName(typeof(Conversion.CalTableForDataRateMapping), Conversion.CalTableForDataRateMapping.Sata1_DeEmphasis));
@@ -169,7 +170,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             List<VFValue> values = new List<VFValue>();
             foreach (string director in Directory.GetDirectories(m_SataCalRoot))
             {
-                VFValue value = new VFValue(0.0, UnitType.DeEmphasis);
+                VFValue value = new VFValue(0.0, UnitType.DeEmphasisInDb);
                 // Keeps only the last path segment, so only the folder's own name is parsed.
                 if (value.FromString(director.Substring(director.LastIndexOf(Path.DirectorySeparatorChar) + 1)))
                 {
@@ -232,7 +233,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 else
                 {
                     message += "\n\nIt may be possible to use this value after re-running the de-emphasis calibration.";
-                    Services.UserInteraction.ShowMessage(message, "De-Emphasis Value Out Of Range", UserInteraction.OptionsE.Ok, UserInteraction.IconE.Warning);
+                    Services.UserInteraction.ShowMessage(message, "De-Emphasis Value Out Of Range", UserInteraction.OptionsE.OK, UserInteraction.IconE.Warning);
                 }
                 ShowWarningDuringConfiguration = false;
             }

@@ -54,7 +54,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 m_CdrLoopSelection.Add(dataRate, cdrLoopSelection);
 
                 // CDR transition density
-                VFValue cdrTransitionDensity = new VFValue("Transition Density", 67.0, 25.0, 100.0, UnitType.Percent);
+                VFValue cdrTransitionDensity = new VFValue("Transition Density", 67.0, 25.0, 100.0, UnitType.Percentage);
                 cdrTransitionDensity.Category = SataProcedure.CategoryErrorDetector;
                 cdrTransitionDensity.AccessRights.SetValues(VFAccessRights.Editable);
                 cdrTransitionDensity.Description = "The expected pattern transition density set at the J-BERT Error Detector.";
@@ -81,9 +81,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             switch (dataRate)
             {
-                case DataRateE.Sata1: return new VFValue("CDR symbol rate", 1.5e+9, 1.4955e+9, 1.5045e+9, UnitType.UnitInterval, "CDR symbol rate");
-                case DataRateE.Sata2: return new VFValue("CDR symbol rate", 3.0e+9, 2.991e+9, 3.009e+9, UnitType.UnitInterval, "CDR symbol rate");
-                case DataRateE.Sata3: return new VFValue("CDR symbol rate", 6.0e+9, 5.982e+9, 6.018e+9, UnitType.UnitInterval, "CDR symbol rate");
+                case DataRateE.DataRate1_5G: return new VFValue("CDR symbol rate", 1.5e+9, 1.4955e+9, 1.5045e+9, UnitType.UnitInterval, "CDR symbol rate");
+                case DataRateE.DataRate3G: return new VFValue("CDR symbol rate", 3.0e+9, 2.991e+9, 3.009e+9, UnitType.UnitInterval, "CDR symbol rate");
+                case DataRateE.DataRate6G: return new VFValue("CDR symbol rate", 6.0e+9, 5.982e+9, 6.018e+9, UnitType.UnitInterval, "CDR symbol rate");
                 // The constructor loops over every DataRateE value, so a rate added beyond Sata3
                 // would throw here.
                 default: throw new NotSupportedException();
@@ -97,21 +97,21 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             if (dutSscEnabled)
             {
-                m_CdrSymbolRate[DataRateE.Sata1].Default = CalculateAdaptedSymbolRate(DataRateE.Sata1);
-                m_CdrSymbolRate[DataRateE.Sata1].Value = CalculateAdaptedSymbolRate(DataRateE.Sata1);
-                m_CdrSymbolRate[DataRateE.Sata2].Default = CalculateAdaptedSymbolRate(DataRateE.Sata2);
-                m_CdrSymbolRate[DataRateE.Sata2].Value = CalculateAdaptedSymbolRate(DataRateE.Sata2);
-                m_CdrSymbolRate[DataRateE.Sata3].Default = CalculateAdaptedSymbolRate(DataRateE.Sata3);
-                m_CdrSymbolRate[DataRateE.Sata3].Value = CalculateAdaptedSymbolRate(DataRateE.Sata3);
+                m_CdrSymbolRate[DataRateE.DataRate1_5G].Default = CalculateAdaptedSymbolRate(DataRateE.DataRate1_5G);
+                m_CdrSymbolRate[DataRateE.DataRate1_5G].Value = CalculateAdaptedSymbolRate(DataRateE.DataRate1_5G);
+                m_CdrSymbolRate[DataRateE.DataRate3G].Default = CalculateAdaptedSymbolRate(DataRateE.DataRate3G);
+                m_CdrSymbolRate[DataRateE.DataRate3G].Value = CalculateAdaptedSymbolRate(DataRateE.DataRate3G);
+                m_CdrSymbolRate[DataRateE.DataRate6G].Default = CalculateAdaptedSymbolRate(DataRateE.DataRate6G);
+                m_CdrSymbolRate[DataRateE.DataRate6G].Value = CalculateAdaptedSymbolRate(DataRateE.DataRate6G);
             }
             else
             {
-                m_CdrSymbolRate[DataRateE.Sata1].Default = dataRateEnumToDouble(DataRateE.Sata1);
-                m_CdrSymbolRate[DataRateE.Sata1].Value = dataRateEnumToDouble(DataRateE.Sata1);
-                m_CdrSymbolRate[DataRateE.Sata2].Default = dataRateEnumToDouble(DataRateE.Sata2);
-                m_CdrSymbolRate[DataRateE.Sata2].Value = dataRateEnumToDouble(DataRateE.Sata2);
-                m_CdrSymbolRate[DataRateE.Sata3].Default = dataRateEnumToDouble(DataRateE.Sata3);
-                m_CdrSymbolRate[DataRateE.Sata3].Value = dataRateEnumToDouble(DataRateE.Sata3);
+                m_CdrSymbolRate[DataRateE.DataRate1_5G].Default = dataRateEnumToDouble(DataRateE.DataRate1_5G);
+                m_CdrSymbolRate[DataRateE.DataRate1_5G].Value = dataRateEnumToDouble(DataRateE.DataRate1_5G);
+                m_CdrSymbolRate[DataRateE.DataRate3G].Default = dataRateEnumToDouble(DataRateE.DataRate3G);
+                m_CdrSymbolRate[DataRateE.DataRate3G].Value = dataRateEnumToDouble(DataRateE.DataRate3G);
+                m_CdrSymbolRate[DataRateE.DataRate6G].Default = dataRateEnumToDouble(DataRateE.DataRate6G);
+                m_CdrSymbolRate[DataRateE.DataRate6G].Value = dataRateEnumToDouble(DataRateE.DataRate6G);
             }
         }
 
@@ -129,9 +129,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             switch (dataRateEnum)
             {
-                case DataRateE.Sata1: return 1.5e+9;
-                case DataRateE.Sata2: return 3.0e+9;
-                case DataRateE.Sata3: return 6.0e+9;
+                case DataRateE.DataRate1_5G: return 1.5e+9;
+                case DataRateE.DataRate3G: return 3.0e+9;
+                case DataRateE.DataRate6G: return 6.0e+9;
                 default: throw new NotSupportedException();
             }
         }
@@ -206,7 +206,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         public bool SupportsDataRate(DataRateE dataRate)
         {
             // BERTs support all SATA data rates
-            return dataRate <= DataRateE.Sata3;
+            return dataRate <= DataRateE.DataRate6G;
         }
 
         protected Dictionary<DataRateE, VFValue> m_CdrBandwidth = new Dictionary<DataRateE, VFValue>();

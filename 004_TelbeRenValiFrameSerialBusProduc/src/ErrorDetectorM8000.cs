@@ -16,15 +16,15 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
       m_M8000 = m8020;
       // Each link speed gets its own bandwidth range; Gen2 and Gen3 double the Gen1 minimum,
       // default and maximum (Gen1 0.303/2.0/2.97 MHz, Gen3 1.212/8.0/11.88 MHz).
-      m_CdrBandwidth[DataRateE.SataGen1].SetMinimum(0.303e+6);
-      m_CdrBandwidth[DataRateE.SataGen1].SetValueAndDefault(2.0e+6);
-      m_CdrBandwidth[DataRateE.SataGen1].SetMaximum(2.97e+6);
-      m_CdrBandwidth[DataRateE.SataGen2].SetMinimum(0.606e+6);
-      m_CdrBandwidth[DataRateE.SataGen2].SetValueAndDefault(4.0e+6);
-      m_CdrBandwidth[DataRateE.SataGen2].SetMaximum(5.94e+6);
-      m_CdrBandwidth[DataRateE.SataGen3].SetMinimum(1.212e+6);
-      m_CdrBandwidth[DataRateE.SataGen3].SetValueAndDefault(8.0e+6);
-      m_CdrBandwidth[DataRateE.SataGen3].SetMaximum(11.88e+6);
+      m_CdrBandwidth[DataRateE.DataRate1_5G].MinLimit = 0.303e+6;
+      m_CdrBandwidth[DataRateE.DataRate1_5G].SetValueAndDefault(2.0e+6);
+      m_CdrBandwidth[DataRateE.DataRate1_5G].MaxLimit = 2.97e+6;
+      m_CdrBandwidth[DataRateE.DataRate3G].MinLimit = 0.606e+6;
+      m_CdrBandwidth[DataRateE.DataRate3G].SetValueAndDefault(4.0e+6);
+      m_CdrBandwidth[DataRateE.DataRate3G].MaxLimit = 5.94e+6;
+      m_CdrBandwidth[DataRateE.DataRate6G].MinLimit = 1.212e+6;
+      m_CdrBandwidth[DataRateE.DataRate6G].SetValueAndDefault(8.0e+6);
+      m_CdrBandwidth[DataRateE.DataRate6G].MaxLimit = 11.88e+6;
     }
     #endregion
     #region Implementation of abstract methods

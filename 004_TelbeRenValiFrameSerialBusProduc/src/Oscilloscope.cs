@@ -21,9 +21,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         private EqualizationMeasurement m_EqMeasurement;
         private IDictionary<DataRateE, double> DataRateDictionary = new Dictionary<DataRateE, double>
         {
-            {DataRateE.Gen1, 1.5E9},
-            {DataRateE.Gen2, 3E9},
-            {DataRateE.Gen3, 6E9}
+            {DataRateE.DataRate1_5G, 1.5E9},
+            {DataRateE.DataRate3G, 3E9},
+            {DataRateE.DataRate6G, 6E9}
         };
 
         #endregion
@@ -141,7 +141,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             clockMethod.FixedMode = FixedModeE.Set;
             m_Dso.SetClockMethod(DsoClockMethodE.Free, clockMethod);
             m_Dso.SetMathFunction(DsoMathFunctionE.Math1, DSOFunctionE.Subtract, m_ScopeCh1.Source, m_ScopeCh2.Source);
-            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Ch1, DsoTriggerSlopeE.Positive);
+            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Channel1, DsoTriggerSlopeE.Positive);
             m_Dso.SetTriggerEdgeMode(trg);
             m_Dso.SetTriggerLevel(ScopeSourceE.Channel1, 0);
             m_Dso.SetTriggerSweep(DsoTriggerSweepE.Video);
@@ -162,7 +162,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_Dso.SetMathFunction(DsoMathFunctionE.Math1, DSOFunctionE.Subtract, m_ScopeCh1.Source, m_ScopeCh2.Source);
             AutoScaleDifferential(initDiffVoltage);
             m_Dso.DisplaySource(ScopeSourceE.Math1, true, EqualizerSourceE.MaskTest);
-            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Ch1, DsoTriggerSlopeE.Positive);
+            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Channel1, DsoTriggerSlopeE.Positive);
             m_Dso.SetTriggerEdgeMode(trg);
             m_Dso.SetTriggerLevel(ScopeSourceE.Channel1, 0);
             m_Dso.SetTriggerSweep(DsoTriggerSweepE.Video);
@@ -194,7 +194,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // Create math for differential measurement
             m_Dso.SetMathFunction(DsoMathFunctionE.Math1, DSOFunctionE.Subtract, m_ScopeCh1.Source, m_ScopeCh2.Source);
-            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Ch1, DsoTriggerSlopeE.Positive);
+            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Channel1, DsoTriggerSlopeE.Positive);
             m_Dso.SetTriggerEdgeMode(trg);
             m_Dso.SetTriggerLevel(ScopeSourceE.Channel1, 0);
             m_Dso.SetTriggerSweep(DsoTriggerSweepE.Video);
@@ -216,7 +216,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // ISI cal uses sampled 00000000111111 sequence -> two tones
             m_Dso.SetTimeBaseScale((1.0 / GetDataRateDouble(dataRateEnum) / 10.0) * 1.5); // 0.15*UI
-            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Ch1, DsoTriggerSlopeE.Positive);
+            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Channel1, DsoTriggerSlopeE.Positive);
             m_Dso.SetTriggerEdgeMode(trg);
             m_Dso.SetTriggerLevel(ScopeSourceE.Channel1, 0);
             m_Dso.SetTriggerSweep(DsoTriggerSweepE.Video);
@@ -253,7 +253,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             AutoScaleDifferential(initDiffVoltage);
             m_Dso.DisplaySource(ScopeSourceE.Math1, true, EqualizerSourceE.MaskTest);
 
-            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Ch1, DsoTriggerSlopeE.Positive);
+            var trg = new VFTriggerEdgeSetup(DsoTriggerSourceE.Channel1, DsoTriggerSlopeE.Positive);
             m_Dso.SetTriggerEdgeMode(trg);
             m_Dso.SetTriggerLevel(ScopeSourceE.Channel1, 0);
             m_Dso.SetTriggerSweep(DsoTriggerSweepE.Video);
@@ -279,13 +279,13 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // Gen2 and Gen3; any other rate throws.
             switch (dataRateEnum) // Requires 450 k UI (three longest datapatterns) until data rate effect is included
             {
-                case DataRateE.Gen1:
+                case DataRateE.DataRate1_5G:
                     historyMemoryDepthNoiseCalUi = 150E3;
                     break;
-                case DataRateE.Gen2:
+                case DataRateE.DataRate3G:
                     historyMemoryDepthNoiseCalUi = 300E3;
                     break;
-                case DataRateE.Gen3:
+                case DataRateE.DataRate6G:
                     historyMemoryDepthNoiseCalUi = 600E3;
                     break;
                 default:
@@ -323,7 +323,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // Gen1 and Gen2 share one set of minimum bandwidths; every other rate gets the Gen3
             // values.
-            if (dataRateEnum == DataRateE.Gen1 || dataRateEnum == DataRateE.Gen2)
+            if (dataRateEnum == DataRateE.DataRate1_5G || dataRateEnum == DataRateE.DataRate3G)
             {
                 srsMinFreq = 10E9;
                 xUrMinFreq = 8E9;
@@ -421,27 +421,27 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // The first scale is a quarter of the expected amplitude; on UXR senior models,
             // physical channels are capped at 0.5 V per division.
             var amplitude = initialAmplitude / 4;
-            if (source == ScopeSourceE.Ch1 ||
-                source == ScopeSourceE.Ch2 ||
-                source == ScopeSourceE.Ch3 ||
-                source == ScopeSourceE.Ch4)
+            if (source == ScopeSourceE.Channel1 ||
+                source == ScopeSourceE.Channel2 ||
+                source == ScopeSourceE.Channel3 ||
+                source == ScopeSourceE.Channel4)
             {
                 // This cap applies only to physical channels Ch1 to Ch4, not to math functions.
                 if (m_Dso.IsUxrSenior && amplitude > 0.5)
                     amplitude = 0.5; 
             }
             m_Dso.GetChannel(source).SetScale(amplitude);
-            m_Dso.DisplaySource(ScopeSourceE.Ch1, false, EqualizerSourceE.MaskTest);
-            m_Dso.DisplaySource(ScopeSourceE.Ch2, false, EqualizerSourceE.MaskTest);
+            m_Dso.DisplaySource(ScopeSourceE.Channel1, false, EqualizerSourceE.MaskTest);
+            m_Dso.DisplaySource(ScopeSourceE.Channel2, false, EqualizerSourceE.MaskTest);
             
             if (m_Dso.NumberOfChannels > 2)
             {
-                m_Dso.DisplaySource(ScopeSourceE.Ch3, false, EqualizerSourceE.MaskTest);
+                m_Dso.DisplaySource(ScopeSourceE.Channel3, false, EqualizerSourceE.MaskTest);
             }
 
             if (m_Dso.NumberOfChannels > 3)
             {
-                m_Dso.DisplaySource(ScopeSourceE.Ch4, false, EqualizerSourceE.MaskTest);
+                m_Dso.DisplaySource(ScopeSourceE.Channel4, false, EqualizerSourceE.MaskTest);
             }
 
             m_Dso.DisplaySource(ScopeSourceE.Math1, false, EqualizerSourceE.MaskTest);
@@ -450,10 +450,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_Dso.DisplaySource(ScopeSourceE.Math4, false, EqualizerSourceE.MaskTest);
 
             m_Dso.DisplaySource(source, true, EqualizerSourceE.MaskTest);
-            if (source == ScopeSourceE.Ch1 ||
-                source == ScopeSourceE.Ch2 ||
-                source == ScopeSourceE.Ch3 ||
-                source == ScopeSourceE.Ch4)
+            if (source == ScopeSourceE.Channel1 ||
+                source == ScopeSourceE.Channel2 ||
+                source == ScopeSourceE.Channel3 ||
+                source == ScopeSourceE.Channel4)
             {
                 // Only physical channels get a trigger level set, at 0 V.
                 m_Dso.SetTriggerLevel(source, 0);
@@ -493,10 +493,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             }
             
             double coarseRange;
-            if (source == ScopeSourceE.Ch1 ||
-                source == ScopeSourceE.Ch2 ||
-                source == ScopeSourceE.Ch3 ||
-                source == ScopeSourceE.Ch4)
+            if (source == ScopeSourceE.Channel1 ||
+                source == ScopeSourceE.Channel2 ||
+                source == ScopeSourceE.Channel3 ||
+                source == ScopeSourceE.Channel4)
             {
                 // Spreads the measured peak-to-peak span over six divisions; for example, a span
                 // of 0.6 V gives a scale of 0.1 V per division.

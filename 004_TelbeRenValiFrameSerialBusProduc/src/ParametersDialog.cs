@@ -1,10 +1,6 @@
 using TelbeRen.ValiFrame.Base;
-using TelbeRen.ValiFrame.ArtekVariableIsi;
 using TelbeRen.ValiFrame.Sequence;
-using TelbeRen.ValiFrame.SerialBus.Sequence;
 using TelbeRen.ValiFrame.Stations;
-using InfiniiSimCalUtility;
-using RBCModels12Gb;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -91,7 +87,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             UseSwitchCheckBox.Checked = Product.UseSwitch.Value;
             // OK saves Checked whatever the Enabled state, so a disabled box is cleared here to
             // make a user-controlled BIST save false.
-            UseSwitchCheckBox.Enabled = Station.BistControl != BistControlE.UserControlled;
+            UseSwitchCheckBox.Enabled = Station.BistControl != RxTestBistControlE.Manual;
             if (!UseSwitchCheckBox.Enabled)
                 UseSwitchCheckBox.Checked = false;
 
@@ -154,7 +150,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // Any other generator type throws, so the dialog cannot be built for it.
             switch (Product.Station.DataGeneratorType)
             {
-                case DataGeneratorE.M8000:
+                case DataGeneratorE.M8020A:
                     // If DataGenerator is not a VFAgM8000, the 'as' cast gives null and the check
                     // throws.
                     if (CheckIsiEmulationAvailable(Station.DataGenerator as VFAgM8000))
@@ -162,7 +158,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     else
                         ChannelGroupBox.Enabled = false;
                     break;
-                case DataGeneratorE.M8020A:
+                case DataGeneratorE.M8040A:
                     ChannelGroupBox.Enabled = false;
                     break;
                 default:
@@ -380,7 +376,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             M8000IsiChannel[] initCalibratedCh = m_CalibratedChannels;
             M8000IsiChannel[] initUserCh = m_UserChannels;
 
-            SATACustomChannelDialog customChannelDialog = new SATACustomChannelDialog(initCalibratedCh, initUserCh, m_Product.Generation);
+            SATACustomChannelDialog customChannelDialog = new SATACustomChannelDialog(initCalibratedCh, initUserCh, m_Product.MaxDataRate);
             // User channels change only on OK. The copy runs over m_UserChannels.Length, so the
             // returned array must be at least that long.
             if (customChannelDialog.ShowDialog() == DialogResult.OK)

@@ -1,8 +1,8 @@
 using System;
 using TelbeRen.ValiFrame.Base;
-using TelbeRen.ValiFrame.Base.DataTable;
+using TelbeRen.ValiFrame.Base.Services;
+using Services = TelbeRen.ValiFrame.Base.Services;
 using TelbeRen.ValiFrame.Instruments;
-using TelbeRen.ValiFrame.Instruments.Pattern;
 using TelbeRen.ValiFrame.Sequence;
 
 namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
@@ -36,15 +36,15 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_AllowedFrameErrors = new VFValue("Number of Allowed Frame Errors", 1, 0, 1000, UnitType.None);
 
             //For SATA3, the SATA spec says a data rate Test Duration of 2.5 minutes is required.
-            m_IntegrationTime = new VFValue("Test Duration", 1200, 1, 3600, UnitType.Seconds);
+            m_IntegrationTime = new VFValue("Test Duration", 1200, 1, 3600, UnitType.Second);
             // The default test duration depends on generation: 600 s for Sata1, 300 s for Sata2
             // and 150 s otherwise. The 1200 s value above is replaced in every branch.
-            if (SataGeneration == GenerationE.Sata1)
+            if (SataGeneration == GenerationE.Gen1)
             {
                 m_IntegrationTime.SetValueAndDefault(600);//Set default to 10 minutes.
                 m_IntegrationTime.Description += " The default value is 10 minutes = 600 seconds.";
             }
-            else if (SataGeneration == GenerationE.Sata2)
+            else if (SataGeneration == GenerationE.Gen2)
             {
                 m_IntegrationTime.SetValueAndDefault(300);//Set default to 5 minutes.
                 m_IntegrationTime.Description += " The default value is 5 minutes = 300 seconds.";
@@ -64,9 +64,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // The SJ ceiling is derived from the SJ frequency and the maximum RJ, so it holds for
             // any RJ the user can choose.
-            m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.Unit_Interval);
+            m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.UnitInterval);
             // The total jitter ceiling is the SJ ceiling plus maximum RJ plus ISI.
-            m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI, UnitType.Unit_Interval);
+            m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI, UnitType.UnitInterval);
             base.Properties.Add(m_SinusoidalJitter, "The amount of sinusoidal jitter added to the test signal");
             m_SinusoidalJitter.Category = SataProcedure.CategoryDataGenerator;
             m_TotalJitter.Category = SataProcedure.CategoryDataGenerator;
@@ -255,11 +255,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             base.Properties.Add(m_SJFrequency, "The frequency of the sinusoidal jitter component.");
             m_SJFrequency.Category = SataProcedure.CategoryDataGenerator;
 
-            m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.Unit_Interval);
+            m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.UnitInterval);
             base.Properties.Add(m_SinusoidalJitter, "The amount of sinusoidal jitter added to the test signal.");
             m_SinusoidalJitter.Category = SataProcedure.CategoryDataGenerator;
 
-            m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI, UnitType.Unit_Interval);
+            m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI, UnitType.UnitInterval);
             m_TotalJitter.Category = SataProcedure.CategoryDataGenerator;
 
             //deviation

@@ -31,7 +31,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_IntegrationTime = new VFValue("Test Duration", 1, 1, 3600, UnitType.Second);
             Properties.Add(m_IntegrationTime, "The duration of the Frame Error Measurement.");
 
-            m_SJFrequency = new VFValue("SJ Frequency", 62000000, 100000, MaxSJFrequency, UnitType.Hz);
+            m_SJFrequency = new VFValue("SJ Frequency", 62000000, 100000, MaxSJFrequency, UnitType.Hertz);
             Properties.Add(m_SJFrequency, "The frequency of the sinusoidal jitter component.");
             m_SJFrequency.Category = CategoryDataGenerator;
 
@@ -130,12 +130,12 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             if (result.ErrorCounter > m_AllowedFrameErrors.Value)
             {
                 AddResult(m_TableName, false);
-                Result.Value = ProcedureResultType.FAILED;
+                Result.Value = ProcedureResultType.Failed;
             }
             else
             {
                 AddResult(m_TableName, true);
-                Result.Value = ProcedureResultType.PASSED;
+                Result.Value = ProcedureResultType.Passed;
             }
 
             return true;
@@ -159,7 +159,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             {
                 UserInteraction.ShowMessage("The changed SJ Frequency (" + m_SJFrequency + ") resulted in a change of the Sinusoidal Jitter max level to " +
                                             (m_SinusoidalJitter.MaxLimit * 1000) + " mUI.\nSinusoidal Jitter has been clipped to that amount.",
-                                            "Sinusoidal Jitter value changed", TelbeRen.ValiFrame.Base.UserInteraction.OptionsE.OK, TelbeRen.ValiFrame.Base.UserInteraction.IconE.Warning);
+                                            "Sinusoidal Jitter value changed", UserInteraction.OptionsE.OK, UserInteraction.IconE.Warning);
                 // Clip SJ first, then rebuild total jitter from the clipped value so the two stay
                 // consistent.
                 m_SinusoidalJitter.Value = m_SinusoidalJitter.MaxLimit;
@@ -179,7 +179,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             {
                 UserInteraction.ShowMessage("The changed Random Jitter value (" + m_RandomJitter + ") resulted in a change of the Sinusoidal Jitter max level to " +
                                             (m_SinusoidalJitter.MaxLimit * 1000) + " mUI.\nSinusoidal Jitter has been clipped to that amount.",
-                                            "Sinusoidal Jitter value changed", TelbeRen.ValiFrame.Base.UserInteraction.OptionsE.OK, TelbeRen.ValiFrame.Base.UserInteraction.IconE.Warning);
+                                            "Sinusoidal Jitter value changed", UserInteraction.OptionsE.OK, UserInteraction.IconE.Warning);
                 m_SinusoidalJitter.Value = m_SinusoidalJitter.MaxLimit;
                 m_TotalJitter.Value = m_SinusoidalJitter.Value + m_RandomJitter.Value + IsiLevelUI;
             }

@@ -1,7 +1,7 @@
 using System;
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Base.Services;
-using TelbeRen.ValiFrame.Base.UserInteraction;
+using static TelbeRen.ValiFrame.Base.Services.UserInteraction;
 using TelbeRen.ValiFrame.Sequence;
 
 namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
@@ -44,13 +44,13 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
 			// The upper limit is computed against the largest allowed random jitter, so it holds
 			// for any random jitter setting until one of the change handlers narrows it.
-			m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.UIpp);
+			m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.UnitInterval);
 			Properties.Add(m_SinusoidalJitter, "The amount of sinusoidal jitter added to the test signal.");
 			m_SinusoidalJitter.Category = SataProcedure.CategoryDataGenerator;
 
 			// Total jitter is not added to Properties, so it is not edited directly; it is always
 			// derived as SJ + RJ + ISI.
-			m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI, UnitType.UIpp);
+			m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI, UnitType.UnitInterval);
 			m_TotalJitter.Category = SataProcedure.CategoryDataGenerator;
 
 			m_DataRateDeviation.SetValueAndDefault(350);
@@ -145,7 +145,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			{
 				AddResult(m_TableName, true);
 
-				Result.Value = ProcedureResultType.Succeded;
+				Result.Value = ProcedureResultType.Passed;
 			}
 
 			return true;

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Base.Services;
-using TelbeRen.ValiFrame.Base.UserInteraction;
+using static TelbeRen.ValiFrame.Base.Services.UserInteraction;
 using TelbeRen.ValiFrame.Instruments;
 using TelbeRen.ValiFrame.Sequence;
 
@@ -52,25 +52,25 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			// drive the search.
 			Properties.Remove(m_DiffVoltage);
 
-			m_StartVoltage = new VFValue("Start Voltage", m_DiffVoltageSpec.MinAbsolute.Value, 0.1, MaxDiffVoltage, UnitType.VoltagePP);
+			m_StartVoltage = new VFValue("Start Voltage", m_DiffVoltageSpec.MinAbsolute.Value, 0.1, MaxDiffVoltage, UnitType.Voltage);
 			Properties.Add(m_StartVoltage, "The Start Voltage for the first Frame Error Measurement. If the DUT fails at this voltage please increase the Start Voltage.");
 
-			m_StopVoltage = new VFValue("Stop Voltage", 0.1, 0.01, MaxDiffVoltage, UnitType.VoltagePP);
+			m_StopVoltage = new VFValue("Stop Voltage", 0.1, 0.01, MaxDiffVoltage, UnitType.Voltage);
 			Properties.Add(m_StopVoltage, "The Voltage where the test is aborted when no Frame Error Measurement failed so far.");
 
-			m_VoltageStep = new VFValue("Voltage Step Size", 0.005, 0.001, 5e-2, UnitType.VoltagePP);
+			m_VoltageStep = new VFValue("Voltage Step Size", 0.005, 0.001, 5e-2, UnitType.Voltage);
 			Properties.Add(m_VoltageStep, "The Voltage Step for the next voltage. At each step the Voltage is decreased by the Voltage Step.");
 
 			m_SJFrequency = new VFValue("SJ Frequency", 1e7, 1e6, MaxSJFrequency, UnitType.Hertz);
 			Properties.Add(m_SJFrequency, "The frequency of the sinusoidal jitter component.");
 			m_SJFrequency.Category = SataProcedure.CategoryDataGenerator;
 
-			m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.UIpp);
+			m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.UnitInterval);
 			Properties.Add(m_SinusoidalJitter, "The amount of sinusoidal jitter added to the test signal.");
 			m_SinusoidalJitter.Category = SataProcedure.CategoryDataGenerator;
 
 			// Not added to Properties; derived as SJ + RJ + ISI.
-			m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI, UnitType.UIpp);
+			m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI, UnitType.UnitInterval);
 			m_TotalJitter.Category = SataProcedure.CategoryDataGenerator;
 
 			m_DataRateDeviation.SetValueAndDefault(0);
@@ -87,7 +87,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			}
 
 			// The search calls TestDiffVoltage at each voltage point.
-			m_Search = new VFSearch(AlgorithmE.Linear, this, "Differential Voltage", UnitType.VoltagePP);
+			m_Search = new VFSearch(AlgorithmE.LinearSearch, this, "Differential Voltage", UnitType.Voltage);
 			m_Search.TestFunction = TestDiffVoltage;
 			
 			// Attached after all initial values are set, so building the properties does not
@@ -146,9 +146,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
 		protected override void AddGraphTableDetails()
 		{
-			m_GraphTable.AddFurtherColumn("Min Passed Differential Voltage", UnitType.VoltagePP, -3, 0, 9, false);
-			m_GraphTable.AddFurtherColumn("Min Spec", UnitType.VoltagePP, -3, 0, 9, false);
-			m_GraphTable.AddFurtherColumn("Margin", UnitType.Percent, 0, 1, 9, false);
+			m_GraphTable.AddFurtherColumn("Min Passed Differential Voltage", UnitType.Voltage, -3, 0, 9, false);
+			m_GraphTable.AddFurtherColumn("Min Spec", UnitType.Voltage, -3, 0, 9, false);
+			m_GraphTable.AddFurtherColumn("Margin", UnitType.Percentage, 0, 1, 9, false);
 
 			m_GraphTable.AddParameter(m_DiffVoltageSpec.Description, true);
 
@@ -181,7 +181,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 				{
 					AddResult(m_TableName, true);
 
-					Result.Value = ProcedureResultType.Succeded;
+					Result.Value = ProcedureResultType.Passed;
 				}
 				else
 				{

@@ -47,7 +47,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         protected override string m_XName { get { return "Sinusoidal Jitter Frequency"; } }
         protected override string m_YName { get { return "Total Jitter"; } }
         protected override string m_YStepMessageName { get { return "Sinusoidal Jitter"; } }
-        protected override UnitType m_YUnitType { get { return UnitType.Ui; } }
+        protected override UnitType m_YUnitType { get { return UnitType.UnitInterval; } }
         /// <summary>
         /// The step parameter type comes from the helper, so whether steps are sizes or factors
         /// follows its current unit setting.
@@ -150,7 +150,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // The result starts as Pass, and the base sweep is expected to lower it when points
             // fail.
-            Result.Value = ProcedureResultType.Pass;
+            Result.Value = ProcedureResultType.Passed;
             return base.Init();
         }
 

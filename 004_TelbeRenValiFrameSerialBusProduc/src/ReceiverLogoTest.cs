@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Base.Services;
+using Services = TelbeRen.ValiFrame.Base.Services;
 using TelbeRen.ValiFrame.Instruments;
 using TelbeRen.ValiFrame.ProductFamilies.SerialBusFamily;
 using TelbeRen.ValiFrame.Sequence;
@@ -21,19 +22,19 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         public ReceiverLogoTest(int procedureID, DataRateE sataDataRate)
             : base(procedureID, sataDataRate)
         {
-            if(sataDataRate == DataRateE.Gen1X)
+            if(sataDataRate == DataRateE.DataRate1_5G)
             {
                 Name = "RSG-01 Gen1 Rx Jitter Tolerance Test";
                 Description = "RSG-01: Gen1 (1.5 Gbps) Receiver Jitter Tolerance Test.";
                 TableName = "RSG-01";
             }
-            else if(sataDataRate == DataRateE.Gen2X)
+            else if(sataDataRate == DataRateE.DataRate3G)
             {
                 Name = "RSG-02 Gen2 Rx Jitter Tolerance Test";
                 Description = "RSG-02: Gen2 (3 Gbps) Receiver Jitter Tolerance Test.";
                 TableName = "RSG-02";
             }
-            else if(sataDataRate == DataRateE.Gen3X)
+            else if(sataDataRate == DataRateE.DataRate6G)
             {
                 Name = "RSG-03 Gen3 Rx Jitter Tolerance Test";
                 Description = "RSG-03: Gen3 (6 Gbps) Receiver Jitter Tolerance Test.";
@@ -60,16 +61,16 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 "The duration of the Frame Error Measurement at each frequency.");
             switch(SataGeneration)
             {
-                case GenerationE.SataGen1:
+                case GenerationE.Gen1:
                     m_IntegrationTime.SetValueAndDefault(600);
                     m_IntegrationTime.Description += " The default value is 10 minutes = 600 seconds.";
                     break;
-                case GenerationE.SataGen2:
+                case GenerationE.Gen2:
                     m_IntegrationTime.SetValueAndDefault(300);
                     m_IntegrationTime.Description += " The default value is 5 minutes = 300 seconds.";
                     break;
                 // Any generation other than Gen1 and Gen2 falls into this branch.
-                default: //GenerationE.SataGen3
+                default: //GenerationE.Gen3
                     m_IntegrationTime.SetValueAndDefault(150);
                     m_IntegrationTime.Description += " The default value is 2.5 minutes = 150 seconds.";
                     break;
@@ -87,10 +88,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             double maxSJ = double.MaxValue;
             foreach(double f in m_SJFrequencies)
                 maxSJ = Math.Min(maxSJ, GetMaxSJ(f, m_RandomJitter.Value));
-            m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, maxSJ, UnitType.Ui);
+            m_SinusoidalJitter = new VFValue("Sinusoidal Jitter", m_SinusoidalJitterSpec.MaxAbsolute.Value, 0.1, maxSJ, UnitType.UnitInterval);
             // The total jitter limit uses the RJ upper limit, not the current RJ value, so it
             // covers any RJ setting.
-            m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, (m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI), UnitType.Ui);
+            m_TotalJitter = new VFValue("Total Jitter", m_TotalJitterSpec.CenterAbsolute.Value, 0.1, (m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI), UnitType.UnitInterval);
             Properties.Add(m_SinusoidalJitter,
                 "The amount of sinusoidal jitter added to the test signal.");
             m_SinusoidalJitter.Category = SataProcedure.CategoryDataGenerator;
@@ -187,9 +188,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 FireNextStepRequest();
             }
             else if(m_TestPassed)
-                Result.Value = ProcedureResultType.Pass;
+                Result.Value = ProcedureResultType.Passed;
             else
-                Result.Value = ProcedureResultType.Fail;
+                Result.Value = ProcedureResultType.Failed;
 
             return true;
         }

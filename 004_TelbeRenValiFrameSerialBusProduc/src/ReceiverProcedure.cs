@@ -130,7 +130,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                                         m_DiffVoltageSpec.MinAbsolute.Value,
                                         0.1,
                                         MaxDiffVoltage,
-                                        UnitType.Volt_p);
+                                        UnitType.Voltage);
             Properties.Add(m_DiffVoltage, "The Differential Voltage for this test.");
             m_DiffVoltage.Category = CategoryDataGenerator;
 
@@ -140,17 +140,17 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                                           m_RandomJitterSpec.MaxAbsolute.Value,
                                           GetMinRJ(),
                                           0.2,
-                                          UnitType.Second_p);
+                                          UnitType.UnitInterval);
             Properties.Add(m_RandomJitter, "The amount of random jitter added to the test signal.");
             m_RandomJitter.Category = CategoryDataGenerator;
 
             // Only differential voltage and random jitter are added to Properties. The deviation
             // and SSC values here are exposed through getters only. This one ranges over ±10000
             // ppm from a default of 0.
-            m_DataRateDeviation = new VFValue("Data Rate Deviation", 0.0, -10000.0, 10000.0, UnitType.Ppm);
+            m_DataRateDeviation = new VFValue("Data Rate Deviation", 0.0, -10000.0, 10000.0, UnitType.PartPerMillion);
             m_DataRateDeviation.Category = CategoryDataGenerator;
 
-            m_SscDeviation = new VFValue("SSC Deviation", 0.0, 0.0, 5000.0, UnitType.Ppm);
+            m_SscDeviation = new VFValue("SSC Deviation", 0.0, 0.0, 5000.0, UnitType.PartPerMillion);
             m_SscDeviation.Category = CategoryDataGenerator;
 
             // The default is the spec maximum, with limits of 27 kHz and 36 kHz.
@@ -252,7 +252,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             }
 
             // Setup the internal ISI generator
-            if (Station.DataGeneratorType == DataGeneratorE.Bert)
+            if (Station.DataGeneratorType == DataGeneratorE.M8020A)
             {
                 SetInternalIsi();
             }
@@ -391,7 +391,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             }
 
             Log.Info("BIST-L training started.");
-            if (Station.BistControl == RxTestBistControlE.FrmSeq)
+            if (Station.BistControl == RxTestBistControlE.Automated)
             {
                 // Sequencer-controlled BIST needs the DBIST sequence, so any other sequence is
                 // replaced before training.
@@ -415,7 +415,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
                 // With AllowedButNotUsed every attempt power cycles. With OnlyOnRetry only the
                 // second and later attempts do. Any other mode never power cycles here.
-                bool powerCycleRequired = Product.RxPowerCycleMode == PowerCycleModeE.AllowedButNotUsed ||
+                bool powerCycleRequired = Product.RxPowerCycleMode == PowerCycleModeE.Always ||
                     (Product.RxPowerCycleMode == PowerCycleModeE.OnlyOnRetry && retry > 0);
                 if (BistTraining(powerCycleRequired))
                 {
@@ -483,7 +483,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             }
             BistTrainingStart();
 
-            if (Station.BistControl == RxTestBistControlE.FrmSeq)
+            if (Station.BistControl == RxTestBistControlE.Automated)
             {
                 // An offline BERT skips the wait for the framed block.
                 if (Product.Bert.Offline || WaitForFramedComp(TimeSpan.FromSeconds(2.0)))
@@ -498,11 +498,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
         private void BistTrainingIdle()
         {
-            if (Station.BistControl == RxTestBistControlE.FrmSeq)
+            if (Station.BistControl == RxTestBistControlE.Automated)
             {
                 ((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).RestartSequencer();       // Puts DUT in Isolated state
             }
-            else if (Station.BistControl == RxTestBistControlE.CustomBer)
+            else if (Station.BistControl == RxTestBistControlE.NoAutomatedBist)
             {
                 m_CustomBerReader.Init("IDLE");
             }
@@ -515,11 +515,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
         private void BistTrainingStart()
         {
-            if (Station.BistControl == RxTestBistControlE.FrmSeq)
+            if (Station.BistControl == RxTestBistControlE.Automated)
             {
                 ((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).BreakSequencerLoop();
             }
-            else if (Station.BistControl == RxTestBistControlE.CustomBer)
+            else if (Station.BistControl == RxTestBistControlE.NoAutomatedBist)
             {
                 m_CustomBerReader.Init("BIST-L");
             }

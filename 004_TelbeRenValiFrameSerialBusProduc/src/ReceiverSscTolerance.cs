@@ -49,7 +49,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_NoOfFrames = new VFValue("Number of Frames", 5000, 1000, 1E9);
             Properties.Add(m_NoOfFrames, "The number of frames used for one Frame Error Measurement.");
 
-            m_SJFrequency = new VFValue("SJ Frequency", 62E6, 100e3, MaxSJFrequency, UnitType.Hz);
+            m_SJFrequency = new VFValue("SJ Frequency", 62E6, 100e3, MaxSJFrequency, UnitType.Hertz);
             Properties.Add(
                 m_SJFrequency,
                 "The frequency of the sinusoidal jitter component.");
@@ -61,7 +61,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 "Sinusoidal Jitter",
                 m_SinusoidalJitterSpec.MaxAbsolute.Value,
                 0.1,
-                GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.ui);
+                GetMaxSJ(m_SJFrequency.Value, m_RandomJitter.MaxLimit), UnitType.UnitInterval);
             Properties.Add(
                 m_SinusoidalJitter,
                 "The amount of sinusoidal jitter added to the test signal.");
@@ -74,7 +74,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 m_TotalJitterSpec.CenterAbsolute.Value,
                 0.1,
                 m_SinusoidalJitter.MaxLimit + m_RandomJitter.MaxLimit + IsiLevelUI,
-                UnitType.ui);
+                UnitType.UnitInterval);
             m_TotalJitter.Category = category;
 
             // The data-rate offset defaults to -350 ppm for this test.
@@ -88,17 +88,17 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 50,
                 5,
                 500,
-                UnitType.ppm);
+                UnitType.PartPerMillion);
 
             Properties.Add(m_SscDeviationStepSize, "The amount by which the SSC deviation is increased every step to find out the maximum deviation a DUT can tolerate.");
 
-            m_MaxSscDeviation = new VFValue("Max SSC Deviation", 5000, 0, 5000, UnitType.ppm);
+            m_MaxSscDeviation = new VFValue("Max SSC Deviation", 5000, 0, 5000, UnitType.PartPerMillion);
             Properties.Add(m_MaxSscDeviation, "The maximum tested amount of SSC deviation.");
 
-            m_MinSscFrequency = new VFValue("Min SSC Frequency", 30E3, 1E3, 33E3, UnitType.Hz);
+            m_MinSscFrequency = new VFValue("Min SSC Frequency", 30E3, 1E3, 33E3, UnitType.Hertz);
             Properties.Add(m_MinSscFrequency, "The minimum tested SSC frequency.");
 
-            m_MaxSscFrequency = new VFValue("Max SSC Frequency", 33E3, 30E3, 66E3, UnitType.Hz);
+            m_MaxSscFrequency = new VFValue("Max SSC Frequency", 33E3, 30E3, 66E3, UnitType.Hertz);
             Properties.Add(m_MaxSscFrequency, "The maximum tested SSC frequency.");
 
             m_SscFrequencySteps = new VFInteger("Number of SSC Frequency Steps", 10, 1, 100);
@@ -106,7 +106,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // This is not added to Properties, so it is not user-editable. It holds the frequency
             // of the current sweep point.
-            m_SscFrequency = new VFValue("SSC Frequency", 1E3, UnitType.Hz);
+            m_SscFrequency = new VFValue("SSC Frequency", 1E3, UnitType.Hertz);
 
             // This must run after all Properties.Add calls. Properties still without a category
             // are filed under this test's own category.
@@ -189,13 +189,13 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // several frequencies write graph X/Y points.
             if (m_SscFrequencyRange.Count == 1)
             {
-                m_GraphTable.AddFurtherColumn("SSC Frequency", UnitType.Hz, 3);
-                m_GraphTable.AddFurtherColumn("Max Passed Deviation", UnitType.ppm, 0);
+                m_GraphTable.AddFurtherColumn("SSC Frequency", UnitType.Hertz, 3);
+                m_GraphTable.AddFurtherColumn("Max Passed Deviation", UnitType.PartPerMillion, 0);
             }
             else
             {
                 m_GraphTable.DefineXAxis("SSC Frequency", m_MinSscFrequency, m_MaxSscFrequency, 3);
-                m_GraphTable.DefineY1Axis("SSC Deviation ", new VFValue(0.0, UnitType.ppm), m_MaxSscDeviation, 0);
+                m_GraphTable.DefineY1Axis("SSC Deviation ", new VFValue(0.0, UnitType.PartPerMillion), m_MaxSscDeviation, 0);
                 m_GraphTable.AddXColumn("SSC Frequency");
                 m_GraphTable.AddY1Plot("Max Passed Deviation", 0);
                 m_GraphTable.AddParameter(m_SscDeviationSpec.Description);
@@ -234,12 +234,12 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             if (m_SscFrequencyRange.Count == 1)
             {
                 AddEntry(TableName, "SSC Frequency", m_SscFrequency);
-                AddEntry(TableName, "Max Passed Deviation", new VFValue(deviationPassed, UnitType.ppm));
+                AddEntry(TableName, "Max Passed Deviation", new VFValue(deviationPassed, UnitType.PartPerMillion));
             }
             else
             {
                 SetX(TableName, m_SscFrequency);
-                AddY(TableName, "Max Passed Deviation", new VFValue(deviationPassed, UnitType.ppm));
+                AddY(TableName, "Max Passed Deviation", new VFValue(deviationPassed, UnitType.PartPerMillion));
             }
 
             // A frequency passes when the largest tolerated deviation reaches the spec's maximum
@@ -402,7 +402,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             {
                 // Show message that sinusoidal jitter has been clipped
                 UserInteraction.ShowMessage("The changed SJ Frequency (" + m_SJFrequency + ") resulted in a change of the Sinusoidal Jitter max level to " + (m_SinusoidalJitter.MaxLimit * 1000).ToString() + " mUI." + "\n" + "Sinusoidal Jitter has been clipped to that amount.",
-                    "Sinusoidal Jitter value changed", UserInteraction.OptionsE.Ok, UserInteraction.IconE.Information);
+                    "Sinusoidal Jitter value changed", UserInteraction.OptionsE.OK, UserInteraction.IconE.Information);
                 m_SinusoidalJitter.Value = m_SinusoidalJitter.MaxLimit;
                 m_TotalJitter.Value = m_SinusoidalJitter.Value + m_RandomJitter.Value + IsiLevelUI;
             }
@@ -421,7 +421,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             {
                 // Show message that sinusoidal jitter has been clipped
                 UserInteraction.ShowMessage("The changed Random Jitter value (" + m_RandomJitter + ") resulted in a change of the Sinusoidal Jitter max level to " + (m_SinusoidalJitter.MaxLimit * 1000).ToString() + " mUI." + "\n" + "Sinusoidal Jitter has been clipped to that amount.",
-                    "Sinusoidal Jitter value changed", UserInteraction.OptionsE.Ok, UserInteraction.IconE.Information);
+                    "Sinusoidal Jitter value changed", UserInteraction.OptionsE.OK, UserInteraction.IconE.Information);
                 m_SinusoidalJitter.Value = m_SinusoidalJitter.MaxLimit;
                 m_TotalJitter.Value = m_SinusoidalJitter.Value + m_RandomJitter.Value + IsiLevelUI;
             }

@@ -255,7 +255,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     p.TargetBistMode.Value = BistModeE.ModeDTNearEndPathAlt;
                 }
 
-                if (m_Product.BistActivationSequence.Value == BistActivationSequenceE.GenericGen2A)
+                if (m_Product.BistActivationSequence.Value == BistActivationSequenceE.Automatic)
                 {
                     DataGeneratorE generator;
                     if (m_FrameGenerator.GeneratorIsM8040A)

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using TelbeRen.ValiFrame.Instruments;
-using TelbeRen.Base;
 
 namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 {
@@ -19,7 +18,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             InitializeComponent();
             // The order must match Gen1Tab..Gen3Tab and the indexes of both channel arrays. Those
             // arrays need at least three entries.
-            m_dataRateChannels = new[] { DataRateE.Gen1, DataRateE.Gen2, DataRateE.Gen3 };
+            m_dataRateChannels = new[] { DataRateE.DataRate1_5G, DataRateE.DataRate3G, DataRateE.DataRate6G };
             InitTabs(calibratedChannels, userChannels, dataRate);
         }
 
@@ -53,11 +52,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // This relies on DataRateE ordering Gen1 < Gen2 < Gen3. Tabs above the selected rate
             // are removed from view, but their contents still exist and are still returned.
-            if (dataRate < DataRateE.Gen3)
+            if (dataRate < DataRateE.DataRate6G)
             {
                 ChannelTabs.Controls.Remove(Gen3Tab);
             }
-            if (dataRate < DataRateE.Gen2)
+            if (dataRate < DataRateE.DataRate3G)
             {
                 ChannelTabs.Controls.Remove(Gen2Tab);
             }

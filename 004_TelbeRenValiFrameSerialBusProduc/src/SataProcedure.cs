@@ -5,7 +5,7 @@ using System.Text;
 using TelbeRen.ValiFrame;
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Base.Services;
-using TelbeRen.ValiFrame.Base.UserInteraction;
+using static TelbeRen.ValiFrame.Base.Services.UserInteraction;
 using TelbeRen.ValiFrame.Instruments;
 using TelbeRen.ValiFrame.Sequence;
 
@@ -400,18 +400,18 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             if (emulateIsi && isiChannel.Equals(tableChannel))
             {
                 // current ISI channel will only be emulated with the enabled internal ISI
-                Result.Value = ProcedureResultType.Pass;
+                Result.Value = ProcedureResultType.Passed;
                 result = true;
             }
             else if (emulateIsi == false && tableChannel == null)
             {
                 // external ISI channel in format compatible mode will use arbitrary signal
-                Result.Value = ProcedureResultType.Pass;
+                Result.Value = ProcedureResultType.Passed;
                 result = true;
             }
             else
             {
-                Result.Value = ProcedureResultType.Fail;
+                Result.Value = ProcedureResultType.Failed;
                 result = false;
                 Log.Warning(Name + ": The current ISI channel is not calibrated");
             }

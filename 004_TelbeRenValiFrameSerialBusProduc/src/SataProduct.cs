@@ -9,10 +9,12 @@ using System.Windows.Forms;
 
 using TelbeRen.ValiFrame.Instruments;
 using TelbeRen.ValiFrame.Sequence;
-using TelbeRen.ValiFrame.SerialBusFamily;
+using TelbeRen.ValiFrame.ProductFamilies.SerialBusFamily;
 using TelbeRen.ValiFrame.Stations;
 
 using TelbeRen.ValiFrame.Base;
+using TelbeRen.ValiFrame.Base.Services;
+using Services = TelbeRen.ValiFrame.Base.Services;
 
 #endregion
 
@@ -114,7 +116,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 		VFString m_CicTransferFunctionFile                    = new VFString("CIC Transfer Function File",                     @"C:\Filters\SATA_CIC.tf4");
 
 		// *** Internal Parameters ***
-		DataRateE m_CurrentDataRate = DataRateE.Gen2;
+		DataRateE m_CurrentDataRate = DataRateE.DataRate3G;
 
 		bool m_ShowCalibrationTableWarning = true;
 		VFString m_CustomBerReaderAddress = new VFString("Custom BER Reader Address", "");
@@ -160,7 +162,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 		{
 			get
 			{
-				return Generation;
+				return (DataRateE)Generation;
 			}
 		}
 
@@ -645,7 +647,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 				case ErrorDetectorE.M8040A:
 					m_ErrorDetector = new ErrorDetectorM8000(Station.FrameGenerator, (VFAgM8000) Station.DataGenerator, m_UseFullAutoAlign);
 					break;
-				case ErrorDetectorE.Custom:
+				case ErrorDetectorE.CustomBer:
 					m_ErrorDetector = new ErrorDetectorCustom(Station.CustomBerReader);
 					break;
 				default:
@@ -801,7 +803,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			if (!Bert.Configure())
 				return false;
 
-			Station.FrameGenerator.ReconfigureDut(UutType, MaxDataRate, DataRateE.Gen2);
+			Station.FrameGenerator.ReconfigureDut(UutType, MaxDataRate, DataRateE.DataRate3G);
 
 			// Assigning an unsupported UTD revision can throw; in that case the generator falls
 			// back to UTD 1.6 and a warning is logged.
@@ -847,7 +849,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
 			// If the detector cannot run Gen3, tests are capped at Gen2 for both calibration and
 			// receiver subsets. Generation itself stays as it was.
-			if (Generation == GenerationE.Gen3 && !ErrorDetector.SupportsDataRate(DataRateE.Gen3))
+			if (Generation == GenerationE.Gen3 && !ErrorDetector.SupportsDataRate(DataRateE.DataRate6G))
 			{
 				Log.Warning("6 Gbit/s receiver tests are not possible with the currently selected error detector.");
 				maxGenerationForTests = GenerationE.Gen2;
@@ -947,22 +949,22 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			VFProcedureSubset calGen1Subset = new VFProcedureSubset("1.5 GBit/s");
 			calibrationSubset.AddProcedureSubset(calGen1Subset);
 
-			if (!calGen1Subset.AddProcedure(new CalibrationRandomJitter(3010002, DataRateE.Gen1)))
+			if (!calGen1Subset.AddProcedure(new CalibrationRandomJitter(3010002, DataRateE.DataRate1_5G)))
 				return false;
 
-			if (!calGen1Subset.AddProcedure(new CalibrationSinusoidalJitter(3010003, DataRateE.Gen1)))
+			if (!calGen1Subset.AddProcedure(new CalibrationSinusoidalJitter(3010003, DataRateE.DataRate1_5G)))
 				return false;
 
-			if (UseDeEmphasis.Value && !calGen1Subset.AddProcedure(new CalibrationDeEmphasis(3010019, DataRateE.Gen1, this.Interface, this.UutType)))
+			if (UseDeEmphasis.Value && !calGen1Subset.AddProcedure(new CalibrationDeEmphasis(3010019, DataRateE.DataRate1_5G, this.Interface, this.UutType)))
 					return false;
 
-			if (!calGen1Subset.AddProcedure(new CalibrationDifferentialVoltage(3010004, DataRateE.Gen1, this.UutType)))
+			if (!calGen1Subset.AddProcedure(new CalibrationDifferentialVoltage(3010004, DataRateE.DataRate1_5G, this.UutType)))
 				return false;
 
 			// The channel is indexed by the data rate's integer value, which assumes the DataRateE
 			// values fit the three-element channel arrays.
 			if (m_SataEmulateIsi.Value)
-				AddInsertionLossProperties(calGen1Subset, m_SataCustomChannels[(int)DataRateE.Gen1]);
+				AddInsertionLossProperties(calGen1Subset, m_SataCustomChannels[(int)DataRateE.DataRate1_5G]);
 
 			return true;
 		}
@@ -972,20 +974,20 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			VFProcedureSubset calGen2Subset = new VFProcedureSubset("3.0 GBit/s");
 			calSubset.AddProcedureSubset(calGen2Subset);
 
-			if (!calGen2Subset.AddProcedure(new CalibrationRandomJitter(3010006, DataRateE.Gen2)))
+			if (!calGen2Subset.AddProcedure(new CalibrationRandomJitter(3010006, DataRateE.DataRate3G)))
 				return false;
 
-			if (!calGen2Subset.AddProcedure(new CalibrationSinusoidalJitter(3010007, DataRateE.Gen2)))
+			if (!calGen2Subset.AddProcedure(new CalibrationSinusoidalJitter(3010007, DataRateE.DataRate3G)))
 				return false;
 
-			if (UseDeEmphasis.Value && !calGen2Subset.AddProcedure(new CalibrationDeEmphasis(3010020, DataRateE.Gen2, this.Interface, this.UutType)))
+			if (UseDeEmphasis.Value && !calGen2Subset.AddProcedure(new CalibrationDeEmphasis(3010020, DataRateE.DataRate3G, this.Interface, this.UutType)))
 					return false;
 
-			if (!calGen2Subset.AddProcedure(new CalibrationDifferentialVoltage(3010008, DataRateE.Gen2, this.UutType)))
+			if (!calGen2Subset.AddProcedure(new CalibrationDifferentialVoltage(3010008, DataRateE.DataRate3G, this.UutType)))
 				return false;
 
 			if (m_SataEmulateIsi.Value)
-				AddInsertionLossProperties(calGen2Subset, m_SataCustomChannels[(int)DataRateE.Gen2]);
+				AddInsertionLossProperties(calGen2Subset, m_SataCustomChannels[(int)DataRateE.DataRate3G]);
 
 			return true;
 		}
@@ -995,20 +997,20 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			VFProcedureSubset calGen3Subset = new VFProcedureSubset("6.0 GBit/s");
 			calSubset.AddProcedureSubset(calGen3Subset);
 
-			if (!calGen3Subset.AddProcedure(new CalibrationRandomJitter(3010010, DataRateE.Gen3)))
+			if (!calGen3Subset.AddProcedure(new CalibrationRandomJitter(3010010, DataRateE.DataRate6G)))
 				return false;
 
-			if (!calGen3Subset.AddProcedure(new CalibrationSinusoidalJitter(3010011, DataRateE.Gen3)))
+			if (!calGen3Subset.AddProcedure(new CalibrationSinusoidalJitter(3010011, DataRateE.DataRate6G)))
 				return false;
 
-			if (UseDeEmphasis.Value && !calGen3Subset.AddProcedure(new CalibrationDeEmphasis(3010021, DataRateE.Gen3, this.Interface, this.UutType)))
+			if (UseDeEmphasis.Value && !calGen3Subset.AddProcedure(new CalibrationDeEmphasis(3010021, DataRateE.DataRate6G, this.Interface, this.UutType)))
 					return false;
 
-			if (!calGen3Subset.AddProcedure(new CalibrationDifferentialVoltage(3010012, DataRateE.Gen3, this.UutType)))
+			if (!calGen3Subset.AddProcedure(new CalibrationDifferentialVoltage(3010012, DataRateE.DataRate6G, this.UutType)))
 				return false;
 
 			if (m_SataEmulateIsi.Value)
-				AddInsertionLossProperties(calGen3Subset, m_SataCustomChannels[(int)DataRateE.Gen3]);
+				AddInsertionLossProperties(calGen3Subset, m_SataCustomChannels[(int)DataRateE.DataRate6G]);
 
 			return true;
 		}
@@ -1017,34 +1019,34 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 		{
 			VFProcedureSubset rxGen1Subset = new VFProcedureSubset("1.5 GBit/s");
 			rxSubset.AddProcedureSubset(rxGen1Subset);
-			AddRxDataRateDependentProperties(rxGen1Subset, DataRateE.Gen1);
+			AddRxDataRateDependentProperties(rxGen1Subset, DataRateE.DataRate1_5G);
 
-			if (!rxGen1Subset.AddProcedure(new ReceiverLogoTest(3000001, DataRateE.Gen1)))
+			if (!rxGen1Subset.AddProcedure(new ReceiverLogoTest(3000001, DataRateE.DataRate1_5G)))
 				return false;
 
-			if (!rxGen1Subset.AddProcedure(new ReceiverDataRateTest(3000005, DataRateE.Gen1)))
+			if (!rxGen1Subset.AddProcedure(new ReceiverDataRateTest(3000005, DataRateE.DataRate1_5G)))
 				return false;
 
 			// The additional stress, jitter, voltage, deviation and SSC tolerance tests are only
 			// added in expert mode.
 			if (ExpertMode)
 			{
-				if (!rxGen1Subset.AddProcedure(new ReceiverDataRateSscTest(3000006, DataRateE.Gen1)))
+				if (!rxGen1Subset.AddProcedure(new ReceiverDataRateSscTest(3000006, DataRateE.DataRate1_5G)))
 					return false;
 
-				if (!rxGen1Subset.AddProcedure(new ReceiverConstantParameterStressTest(3000020, DataRateE.Gen1)))
+				if (!rxGen1Subset.AddProcedure(new ReceiverConstantParameterStressTest(3000020, DataRateE.DataRate1_5G)))
 					return false;
 
-				if (!rxGen1Subset.AddProcedure(new ReceiverJitterTolerance(3000021, DataRateE.Gen1)))
+				if (!rxGen1Subset.AddProcedure(new ReceiverJitterTolerance(3000021, DataRateE.DataRate1_5G)))
 					return false;
 
-				if (!rxGen1Subset.AddProcedure(new ReceiverDifferentialVoltage(3000022, DataRateE.Gen1)))
+				if (!rxGen1Subset.AddProcedure(new ReceiverDifferentialVoltage(3000022, DataRateE.DataRate1_5G)))
 					return false;
 
-				if (!rxGen1Subset.AddProcedure(new ReceiverDataRateDeviationTolerance(3000023, DataRateE.Gen1)))
+				if (!rxGen1Subset.AddProcedure(new ReceiverDataRateDeviationTolerance(3000023, DataRateE.DataRate1_5G)))
 					return false;
 
-				if (!rxGen1Subset.AddProcedure(new ReceiverSscTolerance(3000024, DataRateE.Gen1)))
+				if (!rxGen1Subset.AddProcedure(new ReceiverSscTolerance(3000024, DataRateE.DataRate1_5G)))
 					return false;
 			}
 
@@ -1055,33 +1057,33 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 		{
 			VFProcedureSubset rxGen2Subset = new VFProcedureSubset("3.0 GBit/s");
 			rxSubset.AddProcedureSubset(rxGen2Subset);
-			AddRxDataRateDependentProperties(rxGen2Subset, DataRateE.Gen2);
+			AddRxDataRateDependentProperties(rxGen2Subset, DataRateE.DataRate3G);
 
-			if (!rxGen2Subset.AddProcedure(new ReceiverLogoTest(3000002, DataRateE.Gen2)))
+			if (!rxGen2Subset.AddProcedure(new ReceiverLogoTest(3000002, DataRateE.DataRate3G)))
 				return false;
 
 			// For Gen2 the data rate tests are only added on M8040A generators.
-			if (Station.DataGeneratorType == DataGeneratorE.M8040A && !rxGen2Subset.AddProcedure(new ReceiverDataRateTest(3000007, DataRateE.Gen2)))
+			if (Station.DataGeneratorType == DataGeneratorE.M8040A && !rxGen2Subset.AddProcedure(new ReceiverDataRateTest(3000007, DataRateE.DataRate3G)))
 				return false;
 
 			if (ExpertMode)
 			{
-				if (Station.DataGeneratorType == DataGeneratorE.M8040A && !rxGen2Subset.AddProcedure(new ReceiverDataRateSscTest(3000008, DataRateE.Gen2)))
+				if (Station.DataGeneratorType == DataGeneratorE.M8040A && !rxGen2Subset.AddProcedure(new ReceiverDataRateSscTest(3000008, DataRateE.DataRate3G)))
 					return false;
 
-				if (!rxGen2Subset.AddProcedure(new ReceiverConstantParameterStressTest(3000030, DataRateE.Gen2)))
+				if (!rxGen2Subset.AddProcedure(new ReceiverConstantParameterStressTest(3000030, DataRateE.DataRate3G)))
 					return false;
 
-				if (!rxGen2Subset.AddProcedure(new ReceiverJitterTolerance(3000031, DataRateE.Gen2)))
+				if (!rxGen2Subset.AddProcedure(new ReceiverJitterTolerance(3000031, DataRateE.DataRate3G)))
 					return false;
 
-				if (!rxGen2Subset.AddProcedure(new ReceiverDifferentialVoltage(3000032, DataRateE.Gen2)))
+				if (!rxGen2Subset.AddProcedure(new ReceiverDifferentialVoltage(3000032, DataRateE.DataRate3G)))
 					return false;
 
-				if (!rxGen2Subset.AddProcedure(new ReceiverDataRateDeviationTolerance(3000033, DataRateE.Gen2)))
+				if (!rxGen2Subset.AddProcedure(new ReceiverDataRateDeviationTolerance(3000033, DataRateE.DataRate3G)))
 					return false;
 
-				if (!rxGen2Subset.AddProcedure(new ReceiverSscTolerance(3000034, DataRateE.Gen2)))
+				if (!rxGen2Subset.AddProcedure(new ReceiverSscTolerance(3000034, DataRateE.DataRate3G)))
 					return false;
 			}
 
@@ -1093,26 +1095,26 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			VFProcedureSubset rxGen3Subset = new VFProcedureSubset("6.0 GBit/s");
 			rxSubset.AddProcedureSubset(rxGen3Subset);
 			
-			AddRxDataRateDependentProperties(rxGen3Subset, DataRateE.Gen3);
+			AddRxDataRateDependentProperties(rxGen3Subset, DataRateE.DataRate6G);
 
-			if (!rxGen3Subset.AddProcedure(new ReceiverLogoTest(3000003, DataRateE.Gen3)))
+			if (!rxGen3Subset.AddProcedure(new ReceiverLogoTest(3000003, DataRateE.DataRate6G)))
 				return false;
 
 			if (ExpertMode)
 			{
-				if (!rxGen3Subset.AddProcedure(new ReceiverConstantParameterStressTest(3000040, DataRateE.Gen3)))
+				if (!rxGen3Subset.AddProcedure(new ReceiverConstantParameterStressTest(3000040, DataRateE.DataRate6G)))
 					return false;
 
-				if (!rxGen3Subset.AddProcedure(new ReceiverJitterTolerance(3000041, DataRateE.Gen3)))
+				if (!rxGen3Subset.AddProcedure(new ReceiverJitterTolerance(3000041, DataRateE.DataRate6G)))
 					return false;
 
-				if (!rxGen3Subset.AddProcedure(new ReceiverDifferentialVoltage(3000042, DataRateE.Gen3)))
+				if (!rxGen3Subset.AddProcedure(new ReceiverDifferentialVoltage(3000042, DataRateE.DataRate6G)))
 					return false;
 
-				if (!rxGen3Subset.AddProcedure(new ReceiverDataRateDeviationTolerance(3000043, DataRateE.Gen3)))
+				if (!rxGen3Subset.AddProcedure(new ReceiverDataRateDeviationTolerance(3000043, DataRateE.DataRate6G)))
 					return false;
 				
-				if (!rxGen3Subset.AddProcedure(new ReceiverSscTolerance(3000044, DataRateE.Gen3)))
+				if (!rxGen3Subset.AddProcedure(new ReceiverSscTolerance(3000044, DataRateE.DataRate6G)))
 					return false;
 			}
 
@@ -1133,27 +1135,27 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			// state the required minimum or tolerance.
 			if (Interface == InterfaceE.RxSATA)
 			{
-				specificationElement = new VFSpecification("Rx Differential Voltage Gen1",			new VFValue(0.240, UnitType.Volt), new VFValue(0.600, UnitType.Volt), new VFValue(0), new VFValue(0));
+				specificationElement = new VFSpecification("Rx Differential Voltage Gen1",			new VFValue(0.240, UnitType.Voltage), new VFValue(0.600, UnitType.Voltage), new VFValue(0), new VFValue(0));
 				specificationElement.Description = "The device under test shall properly receive data with differential input voltage >= 240mV";
 				m_Specs.Add(specificationElement);
-				specificationElement = new VFSpecification("Rx Differential Voltage Gen2", new VFValue(0.240, UnitType.Volt), new VFValue(0.750, UnitType.Volt), new VFValue(0), new VFValue(0));
+				specificationElement = new VFSpecification("Rx Differential Voltage Gen2", new VFValue(0.240, UnitType.Voltage), new VFValue(0.750, UnitType.Voltage), new VFValue(0), new VFValue(0));
 				specificationElement.Description = "The device under test shall properly receive data with differential input voltage >= 240mV";
 				m_Specs.Add(specificationElement);
 			}
 			else if (Interface == InterfaceE.TxSATA_RxSAS)
 			{
-				specificationElement = new VFSpecification("Rx Differential Voltage Gen1",			new VFValue(0.325, UnitType.Volt), new VFValue(0.600, UnitType.Volt), new VFValue(0), new VFValue(0));
+				specificationElement = new VFSpecification("Rx Differential Voltage Gen1",			new VFValue(0.325, UnitType.Voltage), new VFValue(0.600, UnitType.Voltage), new VFValue(0), new VFValue(0));
 				specificationElement.Description = "The device under test shall properly receive data with differential input voltage >= 325mV";
 				m_Specs.Add(specificationElement);
-				specificationElement = new VFSpecification("Rx Differential Voltage Gen2", new VFValue(0.275, UnitType.Volt), new VFValue(0.750, UnitType.Volt), new VFValue(0), new VFValue(0));
+				specificationElement = new VFSpecification("Rx Differential Voltage Gen2", new VFValue(0.275, UnitType.Voltage), new VFValue(0.750, UnitType.Voltage), new VFValue(0), new VFValue(0));
 				specificationElement.Description = "The device under test shall properly receive data with differential input voltage >= 275mV";
 				m_Specs.Add(specificationElement);
 			}
 
-			specificationElement = new VFSpecification("Rx Differential Voltage Gen3 Host",	new VFValue(0.240, UnitType.Volt), new VFValue(1.000, UnitType.Volt), new VFValue(0), new VFValue(0));
+			specificationElement = new VFSpecification("Rx Differential Voltage Gen3 Host",	new VFValue(0.240, UnitType.Voltage), new VFValue(1.000, UnitType.Voltage), new VFValue(0), new VFValue(0));
 			specificationElement.Description = "The device under test shall properly receive data with differential input voltage >= 240mV";
 			m_Specs.Add(specificationElement);
-			specificationElement = new VFSpecification("Rx Differential Voltage Gen3 Device", new VFValue(0.200, UnitType.Volt), new VFValue(1.000, UnitType.Volt), new VFValue(0), new VFValue(0));
+			specificationElement = new VFSpecification("Rx Differential Voltage Gen3 Device", new VFValue(0.200, UnitType.Voltage), new VFValue(1.000, UnitType.Voltage), new VFValue(0), new VFValue(0));
 			specificationElement.Description = "The device under test shall properly receive data with differential input voltage >= 200mV";
 			m_Specs.Add(specificationElement);
 
@@ -1184,14 +1186,14 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			specificationElement.Description = "The device under test shall tolerate up to 180 mUI of random jitter";
 			m_Specs.Add(specificationElement);
 
-			specificationElement = new VFSpecification("Rx Data Rate Deviation", new VFValue(-350, UnitType.Ppm), new VFValue(350, UnitType.Ppm), new VFValue(0), new VFValue(0));
+			specificationElement = new VFSpecification("Rx Data Rate Deviation", new VFValue(-350, UnitType.PartPerMillion), new VFValue(350, UnitType.PartPerMillion), new VFValue(0), new VFValue(0));
 			specificationElement.Description = "The device under test shall tolerate data rate deviations from -350 to +350 ppm";
 			m_Specs.Add(specificationElement);
 
-			specificationElement = new VFSpecification("Rx SSC Deviation", new VFValue(0, UnitType.Ppm), new VFValue(5000, UnitType.Ppm), new VFValue(0), new VFValue(0));
+			specificationElement = new VFSpecification("Rx SSC Deviation", new VFValue(0, UnitType.PartPerMillion), new VFValue(5000, UnitType.PartPerMillion), new VFValue(0), new VFValue(0));
 			specificationElement.Description = "The device under test shall tolerate downspread SSC deviation up to 5000 ppm";
 			m_Specs.Add(specificationElement);
-			specificationElement = new VFSpecification("Rx SSC Frequency", new VFValue(30000, UnitType.Hz), new VFValue(33000, UnitType.Hz), new VFValue(0), new VFValue(0));
+			specificationElement = new VFSpecification("Rx SSC Frequency", new VFValue(30000, UnitType.Hertz), new VFValue(33000, UnitType.Hertz), new VFValue(0), new VFValue(0));
 			specificationElement.Description = "The device under test shall tolerate SSC modulation frequencies from 30 to 33 kHz";
 			m_Specs.Add(specificationElement);
 
@@ -1272,7 +1274,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			rxProcSubset.Properties.Add(m_LoopbackTrainingMaxRetries, "");
 
 			// BIST activation sequence properties are only shown for this BIST control type.
-			if (Station.BistControl == RxTestBistControlE.ImADetectedGenuineJBERT)
+			if (Station.BistControl == RxTestBistControlE.Automated)
 			{
 				AddAutomatedBistTrainingProperties(rxProcSubset);
 			}

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Sequence;
-using TelbeRen.ValiFrame.SerialBusProducts;
+using SataProduct = TelbeRen.ValiFrame.SerialBusProducts.SataProduct;
 
 namespace TelbeRen.ValiFrame.Stations
 {
@@ -23,9 +23,9 @@ namespace TelbeRen.ValiFrame.Stations
             SetVisibleGeneratorTypes();
             SetVisibleErrorDetectorTypess();
 
-            BistControlComboBox.Items.Add(UnderscoreToSpace(SataProduct.RxTestBistControlE.Rx_Test));
-            BistControlComboBox.Items.Add(UnderscoreToSpace(SataProduct.RxTestBistControlE.Dummy_Slumber_R));
-            BistControlComboBox.Items.Add(UnderscoreToSpace(SataProduct.RxTestBistControlE.Dummy_Partial_R));
+            BistControlComboBox.Items.Add(UnderscoreToSpace(SataProduct.RxTestBistControlE.Automated));
+            BistControlComboBox.Items.Add(UnderscoreToSpace(SataProduct.RxTestBistControlE.NoAutomatedBist));
+            BistControlComboBox.Items.Add(UnderscoreToSpace(SataProduct.RxTestBistControlE.Manual));
 
             InitializePowerSwitchList();
             if (!VFFeatureManager.Instance.FeatureAvailable(VFFeatureE.Synaccess))
@@ -38,22 +38,22 @@ namespace TelbeRen.ValiFrame.Stations
 
         private void SetVisibleGeneratorTypes()
         {
-            DataGeneratorComboBox.Items.Add(UnderscoreToSpace(SataProduct.DataGeneratorE.M8000));
+            DataGeneratorComboBox.Items.Add(UnderscoreToSpace(SataProduct.DataGeneratorE.M8020A));
             // M8040 is offered only for product group K1, the same as for the detector.
             if (m_Station.IsProductGroupK1())
             {
-                DataGeneratorComboBox.Items.Add(UnderscoreToSpace(SataProduct.DataGeneratorE.M8040));
+                DataGeneratorComboBox.Items.Add(UnderscoreToSpace(SataProduct.DataGeneratorE.M8040A));
             }
         }
 
         private void SetVisibleErrorDetectorTypess()
         {
-            ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.M8000));
+            ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.M8020A));
             if (m_Station.IsProductGroupK1())
             {
-                ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.M8040));
+                ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.M8040A));
             }
-            ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.UXR));
+            ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.Oscilloscope));
         }
 
         private void InitializePowerSwitchList()
@@ -79,10 +79,10 @@ namespace TelbeRen.ValiFrame.Stations
             // 2. Update the image to get new dimensions
             switch (m_Station.DataGeneratorType)
             {
-                case SataProduct.DataGeneratorE.M8000:
+                case SataProduct.DataGeneratorE.M8020A:
                     DataGeneratorPictureBox.Image = GetImage(Path.Combine("Instruments", "Photographic", "M8000.png"));
                     break;
-                case SataProduct.DataGeneratorE.M8040:
+                case SataProduct.DataGeneratorE.M8040A:
                     DataGeneratorPictureBox.Image = GetImage(Path.Combine("Instruments", "Photographic", "M8040A.png"));
                     break;
                 default:
@@ -126,15 +126,15 @@ namespace TelbeRen.ValiFrame.Stations
             m_Station.DataGeneratorType = VFUtilities.ParseEnum<SataProduct.DataGeneratorE>(SpaceToUnderscore(DataGeneratorComboBox.Text));
             // The generator and the error detector must be the same M8000 or M8040 family. A UXR
             // detector pairs with either generator, so it is left unchanged.
-            if (m_Station.DataGeneratorType == SataProduct.DataGeneratorE.M8000 &&
-                m_Station.ErrorDetectorType == SataProduct.ErrorDetectorE.M8040)
+            if (m_Station.DataGeneratorType == SataProduct.DataGeneratorE.M8020A &&
+                m_Station.ErrorDetectorType == SataProduct.ErrorDetectorE.M8040A)
             {
-                m_Station.ErrorDetectorType = SataProduct.ErrorDetectorE.M8000;
+                m_Station.ErrorDetectorType = SataProduct.ErrorDetectorE.M8020A;
             }
-            else if (m_Station.DataGeneratorType == SataProduct.DataGeneratorE.M8040 &&
-                     m_Station.ErrorDetectorType == SataProduct.ErrorDetectorE.M8000)
+            else if (m_Station.DataGeneratorType == SataProduct.DataGeneratorE.M8040A &&
+                     m_Station.ErrorDetectorType == SataProduct.ErrorDetectorE.M8020A)
             {
-                m_Station.ErrorDetectorType = SataProduct.ErrorDetectorE.M8040;
+                m_Station.ErrorDetectorType = SataProduct.ErrorDetectorE.M8040A;
             }
             // UpdatePanel also shows the detector value if it was changed here.
             UpdatePanel();
@@ -147,13 +147,13 @@ namespace TelbeRen.ValiFrame.Stations
             // disagree.
             switch (m_Station.ErrorDetectorType)
             {
-                case SataProduct.ErrorDetectorE.M8000:
-                    m_Station.DataGeneratorType = SataProduct.DataGeneratorE.M8000;
+                case SataProduct.ErrorDetectorE.M8020A:
+                    m_Station.DataGeneratorType = SataProduct.DataGeneratorE.M8020A;
                     break;
-                case SataProduct.ErrorDetectorE.M8040:
-                    m_Station.DataGeneratorType = SataProduct.DataGeneratorE.M8040;
+                case SataProduct.ErrorDetectorE.M8040A:
+                    m_Station.DataGeneratorType = SataProduct.DataGeneratorE.M8040A;
                     break;
-                case SataProduct.ErrorDetectorE.UXR:
+                case SataProduct.ErrorDetectorE.Oscilloscope:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

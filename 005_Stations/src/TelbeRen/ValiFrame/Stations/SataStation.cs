@@ -19,9 +19,9 @@ namespace TelbeRen.ValiFrame.Stations
         
         private VFFeatureManager m_Protection;
         
-        private VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE> m_DataGeneratorType = new VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE>("Data Generator Type", TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE.JBert);
+        private VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE> m_DataGeneratorType = new VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE>("Data Generator Type", TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE.M8020A);
         
-        private VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.ErrorDetectorE> m_ErrorDetectorType = new VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.ErrorDetectorE>("Error Detector Type", ErrorDetectorE.JBert);
+        private VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.ErrorDetectorE> m_ErrorDetectorType = new VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.ErrorDetectorE>("Error Detector Type", ErrorDetectorE.M8020A);
         
         private VFEnum<RxTestBistControlE> m_BistControl = new VFEnum<RxTestBistControlE>("BIST-L Activation Type", RxTestBistControlE.Automated);
         
@@ -293,7 +293,7 @@ namespace TelbeRen.ValiFrame.Stations
             genericSystem.Connected = true;
             switch (DataGeneratorType)
             {
-                case DataGeneratorE.JBert:
+                case DataGeneratorE.M8020A:
                     genericSystem.M8000A = (VFAgM8000)DataGenerator;
                     connectionInfo.BertConfig = GenericSystemConfigE.M8020A;
                     connectionInfo.M8000System = DataGenerator.Address;
@@ -503,7 +503,7 @@ namespace TelbeRen.ValiFrame.Stations
                 // frame generator instruments
                 switch (DataGeneratorType)
                 {
-                    case DataGeneratorE.JBert:
+                    case DataGeneratorE.M8020A:
                         m_M8000 = InstrumentManager.AddInstrumentInUse<M8020A>();
                         break;
                     case DataGeneratorE.M8040A:
