@@ -40,9 +40,68 @@ namespace TelbeRen.ValiFrame.Base
 	}
 
 	/// <summary>
+	/// A setting as a property list holds it.
+	/// </summary>
+	public interface IVFParameter
+	{
+		string Name { get; }
+
+		string Category { get; set; }
+
+		string Description { get; set; }
+	}
+
+	/// <summary>
+	/// The settings a station, product, subset or procedure shows in its property grid, in the
+	/// order they were added.
+	/// </summary>
+	public class VFProperties : IEnumerable<IVFParameter>
+	{
+		readonly List<IVFParameter> m_Parameters = new List<IVFParameter>();
+
+		public void Add(IVFParameter parameter)
+		{
+			if (!m_Parameters.Contains(parameter))
+				m_Parameters.Add(parameter);
+		}
+
+		public void Add(IVFParameter parameter, string description)
+		{
+			parameter.Description = description;
+			Add(parameter);
+		}
+
+		public void AddRange(IEnumerable<IVFParameter> parameters)
+		{
+			foreach (IVFParameter parameter in parameters)
+				Add(parameter);
+		}
+
+		public void Remove(IVFParameter parameter)
+		{
+			m_Parameters.Remove(parameter);
+		}
+
+		public IVFParameter this[string name]
+		{
+			get { return m_Parameters.FirstOrDefault(p => p.Name == name); }
+		}
+
+		public IEnumerator<IVFParameter> GetEnumerator()
+		{
+			return m_Parameters.GetEnumerator();
+		}
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
+		}
+	}
+
+	/// <summary>
 	/// A named setting. Its text form is what the configuration file and the report hold.
 	/// </summary>
-	public abstract class VFObject
+	public abstract class VFObject : IVFParameter
 	{
 		protected VFObject(string name)
 		{

@@ -61,6 +61,17 @@ namespace TelbeRen.ValiFrame.Base
 		}
 	}
 
+	public static class VFFileSystem
+	{
+		/// <summary>
+		/// Deletes the folder with everything in it.
+		/// </summary>
+		public static void DeleteDirectory(string path)
+		{
+			Directory.Delete(path, true);
+		}
+	}
+
 	public static class VFMath
 	{
 		public static double Round(double value, int digits)
