@@ -1,0 +1,204 @@
+// Stand-in for the test bench the instrument stand-ins share: the signal the generator produces
+// from its settings, the cable to the oscilloscope, and the device under test that receives the
+// signal, loops it back to the analyzer and makes errors when the stress is beyond its tolerance.
+using System;
+
+namespace TelbeRen.ValiFrame.Instruments
+{
+	public class SimulatedBench
+	{
+		public static SimulatedBench Instance { get; private set; } = new SimulatedBench();
+
+		/// <summary>
+		/// A fresh bench: generator settings at rest and a tolerant, powered DUT.
+		/// </summary>
+		public static void Reset()
+		{
+			Instance = new SimulatedBench();
+		}
+
+		public SimulatedDut Dut { get; } = new SimulatedDut();
+
+		#region Generator settings
+
+		public double DataRate { get; set; } = 6e9;
+
+		public double DataRateDeviationPpm { get; set; }
+
+		public double SscDeviationPpm { get; set; }
+
+		public double SscFrequency { get; set; } = 33e3;
+
+		/// <summary>
+		/// Differential amplitude as set, in V.
+		/// </summary>
+		public double SetAmplitude { get; set; } = 0.4;
+
+		public double SetDeEmphasisDb { get; set; }
+
+		public double SetSinusoidalJitterUI { get; set; }
+
+		public double SinusoidalJitterFrequency { get; set; } = 10e6;
+
+		public double SetRandomJitterUI { get; set; }
+
+		/// <summary>
+		/// ISI the generator emulates internally, in s.
+		/// </summary>
+		public double InternalIsiSeconds { get; set; }
+
+		/// <summary>
+		/// ISI of the variable ISI channel in the path, in s.
+		/// </summary>
+		public double ChannelIsiSeconds { get; set; }
+
+		public bool OutputsEnabled { get; set; } = true;
+
+		#endregion
+
+		#region Signal at the DUT and at the oscilloscope
+
+		/// <summary>
+		/// Largest amplitude the generator can set, in V.
+		/// </summary>
+		public const double MaxSetAmplitude = 1.2;
+
+		/// <summary>
+		/// Random jitter of the generator with nothing added, in UI peak-to-peak (14 sigma).
+		/// </summary>
+		public const double IntrinsicRandomJitterUI = 0.03;
+
+		public double UnitInterval
+		{
+			get { return 1.0 / ActualDataRate; }
+		}
+
+		public double ActualDataRate
+		{
+			get { return DataRate * (1 + DataRateDeviationPpm * 1e-6); }
+		}
+
+		/// <summary>
+		/// The output stage loses 8 % of the set amplitude.
+		/// </summary>
+		public double Amplitude
+		{
+			get { return OutputsEnabled ? 0.92 * SetAmplitude : 0; }
+		}
+
+		public double DeEmphasisDb
+		{
+			get { return 0.95 * SetDeEmphasisDb; }
+		}
+
+		/// <summary>
+		/// The jitter modulator loses amplitude at high frequencies.
+		/// </summary>
+		public double SinusoidalJitterUI
+		{
+			get { return SetSinusoidalJitterUI / Math.Sqrt(1 + Math.Pow(SinusoidalJitterFrequency / 600e6, 2)); }
+		}
+
+		public double RandomJitterUI
+		{
+			get { return Math.Sqrt(IntrinsicRandomJitterUI * IntrinsicRandomJitterUI + Math.Pow(1.1 * SetRandomJitterUI, 2)); }
+		}
+
+		public double IsiUI
+		{
+			get { return (InternalIsiSeconds + ChannelIsiSeconds) * ActualDataRate; }
+		}
+
+		public double TotalJitterUI
+		{
+			get { return SinusoidalJitterUI + RandomJitterUI + IsiUI; }
+		}
+
+		/// <summary>
+		/// The largest sinusoidal jitter the generator can set at a frequency, next to the given
+		/// random jitter, in UI.
+		/// </summary>
+		public static double MaxSetSinusoidalJitterUI(double frequency, double setRandomJitterUI)
+		{
+			double limit = frequency <= 100e6 ? 0.8 : 0.8 * 100e6 / frequency;
+			return Math.Max(0, limit - setRandomJitterUI);
+		}
+
+		#endregion
+	}
+
+	/// <summary>
+	/// The device under test. Trained into BIST-L it loops the pattern back; it receives without
+	/// errors while the stress stays within its tolerances.
+	/// </summary>
+	public class SimulatedDut
+	{
+		public double JitterToleranceUI { get; set; } = 0.75;
+
+		public double SensitivityVolt { get; set; } = 0.1;
+
+		public double DataRateTolerancePpm { get; set; } = 2000;
+
+		public double SscTolerancePpm { get; set; } = 6000;
+
+		public bool Powered { get; private set; } = true;
+
+		public bool InLoopback { get; private set; }
+
+		/// <summary>
+		/// The DUT ignores BIST activation until it is power cycled.
+		/// </summary>
+		public bool NeedsPowerCycle { get; set; }
+
+		public int PowerCycles { get; private set; }
+
+		public void SetPower(bool on)
+		{
+			if (on && !Powered)
+			{
+				PowerCycles++;
+				NeedsPowerCycle = false;
+			}
+			Powered = on;
+			if (!on)
+				InLoopback = false;
+		}
+
+		/// <summary>
+		/// The generator stops the link: the DUT leaves loopback.
+		/// </summary>
+		public void Idle()
+		{
+			InLoopback = false;
+		}
+
+		/// <summary>
+		/// The BIST-L activation reaches the DUT; it enters loopback when it is powered, willing
+		/// and can receive the signal.
+		/// </summary>
+		public void Activate(SimulatedBench bench)
+		{
+			InLoopback = Powered && !NeedsPowerCycle && StressRatio(bench) <= 1;
+		}
+
+		/// <summary>
+		/// The stress relative to the tolerance: 1 or less is received without errors.
+		/// </summary>
+		public double StressRatio(SimulatedBench bench)
+		{
+			double ratio = bench.TotalJitterUI / JitterToleranceUI;
+			ratio = Math.Max(ratio, bench.Amplitude > 0 ? SensitivityVolt / bench.Amplitude : double.PositiveInfinity);
+			ratio = Math.Max(ratio, Math.Abs(bench.DataRateDeviationPpm) / DataRateTolerancePpm);
+			return Math.Max(ratio, bench.SscDeviationPpm / SscTolerancePpm);
+		}
+
+		/// <summary>
+		/// The share of the frames the DUT gets wrong under the bench's stress.
+		/// </summary>
+		public double FrameErrorRatio(SimulatedBench bench)
+		{
+			double excess = StressRatio(bench) - 1;
+			return excess <= 0 ? 0 : Math.Min(0.5, excess * 0.01 + 1e-4);
+		}
+	}
+}
