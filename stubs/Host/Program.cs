@@ -16,8 +16,10 @@ namespace TelbeRen.Host
 			{
 				case "driver":
 					return DriverMode.Run(rest);
+				case "sata":
+					return SataMode.Run(rest);
 				default:
-					Console.Error.WriteLine("Host driver <driver.dll> <address> [call ...]");
+					Console.Error.WriteLine("Host driver <driver.dll> <address> [call ...] | Host sata <SataProduct.dll> [k0|k1] [expert] [show] [\"Setting=Value\" ...]");
 					return 2;
 			}
 		}
