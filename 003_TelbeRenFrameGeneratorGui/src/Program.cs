@@ -1,8 +1,8 @@
 using System;
 using System.Windows.Forms;
 using TelbeRen.ValiFrame.Base;
+using TelbeRen.ValiFrame.Base.Services;
 using ValiFrame.GUI;
-using TelbeRen.ValiFrame.UserInterface;
 using TelbeRen.ValiFrame.Base.ExceptionHandling;
 using TelbeRen.ValiFrame.Instruments;
 
@@ -15,7 +15,7 @@ namespace TelbeRen.FrameGeneratorGui
 		public static void Start(ProductGroupE productGroup, string[] args)
 		{
 			VFCulture.SetCultureInvariantOnCurrentThread();
-			Services.RegisterUserInteraction(new VisualUserInteraction());
+			UserInteraction.Register(new VisualUserInteraction());
 			// Hooked before the form is built, so an exception thrown while building MainForm
 			// still reaches the error dialog.
 			AppDomain.CurrentDomain.UnhandledException += ApplicationDomain_UnhandledException;
@@ -27,7 +27,7 @@ namespace TelbeRen.FrameGeneratorGui
 			// The cast maps the ValiFrame-specific program type into the base ProgramTypeE.
 			ProgramInformation.ProgramType = (ProgramTypeE)ValiFrameProgramTypeE.FrameGenGui;
 
-			mainForm = new MainForm();
+			mainForm = new MainForm(args);
 			Application.Run(mainForm);
 		}
 
