@@ -1,5 +1,5 @@
-// Stand-ins for the peripheral instruments of a SATA station: the power switches, the variable
-// ISI channel and the custom BER reader interface. The devices keep what the code sets.
+// Stand-ins for peripheral instruments of a SATA station: the power switches and the custom BER
+// reader interface. The devices keep what the code sets.
 using System;
 using System.Collections.Generic;
 
@@ -67,32 +67,6 @@ namespace TelbeRen.ValiFrame.Instruments
 	public class VFSynaccessNP : VFPowerSwitch
 	{
 		public VFSynaccessNP() : base("SynaccessNP", 8) { }
-	}
-
-	/// <summary>
-	/// A variable ISI channel: 0 to 100 percent of its largest inter-symbol interference.
-	/// </summary>
-	public class VFArtekVariableIsi : VFInstrument
-	{
-		public VFArtekVariableIsi()
-			: base("Artek Variable ISI")
-		{
-		}
-
-		/// <summary>
-		/// The ISI at 100 percent.
-		/// </summary>
-		public double MaxIsiSeconds
-		{
-			get { return 100e-12; }
-		}
-
-		public double IsiPercent { get; private set; }
-
-		public void SetIsi(double percent)
-		{
-			IsiPercent = percent;
-		}
 	}
 
 	/// <summary>

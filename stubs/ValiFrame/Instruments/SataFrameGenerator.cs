@@ -22,7 +22,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		public IEnumerable<VFCalTable> CalTables { get; private set; }
 	}
 
-	public class SataFrameGenerator : FrameGenerator
+	public partial class SataFrameGenerator : FrameGenerator
 	{
 		/// <summary>
 		/// Bits per frame of the compliance pattern the analyzer counts in.
@@ -37,10 +37,6 @@ namespace TelbeRen.ValiFrame.Instruments
 		readonly VFCalTable1dim[] m_DiffVoltageCalTables = new VFCalTable1dim[RateCount];
 		readonly VFCalTable1dim[] m_VariableIsiCalTables = new VFCalTable1dim[RateCount];
 		readonly VFCalTable0dim[] m_StaticIsiCalTables = new VFCalTable0dim[RateCount];
-		readonly Stopwatch m_MeasurementTime = new Stopwatch();
-		string m_Script;
-		int m_SequencerState;
-		int m_ScriptFirstDataBlock;
 
 		public SataFrameGenerator()
 		{
@@ -229,21 +225,6 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 		}
 
-		/// <summary>
-		/// Loads a sequencer script; a null script stops the sequencer.
-		/// </summary>
-		public void SetScript(string script, string name)
-		{
-			m_Script = script;
-			m_SequencerState = 0;
-			m_ScriptFirstDataBlock = 0;
-			string line = (script ?? "").Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(SataScriptGenerator.FirstDataBlockKey));
-			if (line != null)
-				m_ScriptFirstDataBlock = int.Parse(line.Substring(SataScriptGenerator.FirstDataBlockKey.Length));
-			else if (script != null)
-				m_SequencerState = 1;
-		}
-
 		public void EnableOutputs(bool enable)
 		{
 			Bench.OutputsEnabled = enable;
@@ -345,109 +326,6 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			InternalIsi = enable;
 			Bench.InternalIsiSeconds = enable && InternalIsiCustomChannel != null ? -InternalIsiCustomChannel.MaxInsertionLoss * 5e-12 : 0;
-		}
-
-		#endregion
-
-		#region Analyzer
-
-		public double CdrPeakingEnumToDouble(JBertCdrPeakingE peaking)
-		{
-			return (int)peaking;
-		}
-
-		public void SetClockRecovery(bool enable, bool track, double loopBandwidth, double peaking, M8000CdrLoopSelectionE loopSelection, double transitionDensity, bool sscEnabled, bool autoLock, double sscSlope, double offset, M8000CdrLoopOrderE loopOrder)
-		{
-			CdrLoopBandwidth = loopBandwidth;
-			CdrLoopSelection = loopSelection;
-		}
-
-		public double CdrLoopBandwidth { get; private set; }
-
-		public M8000CdrLoopSelectionE CdrLoopSelection { get; private set; }
-
-		public double AnalyzerSymbolRate { get; private set; }
-
-		public void AdaptAnalyzerClock(bool automatic, double symbolRate)
-		{
-			AnalyzerSymbolRate = symbolRate;
-		}
-
-		public bool BerMeasurementEnabled { get; private set; }
-
-		public void EnableBerMeasurement(bool enable)
-		{
-			BerMeasurementEnabled = enable;
-		}
-
-		public void ResetBerMeasurement()
-		{
-			m_MeasurementTime.Restart();
-		}
-
-		public void SynchronizeErrorDetector()
-		{
-			if (!m_MeasurementTime.IsRunning)
-				m_MeasurementTime.Start();
-		}
-
-		public void SetInputPolarity(SignalPolarityType polarity)
-		{
-		}
-
-		public void AutoAlign(TimeSpan timeOut, out bool ok, out bool fail)
-		{
-			ok = GetAnalyzerState() == AnalyzerState.Locked;
-			fail = !ok;
-		}
-
-		public void TimeCenter(TimeSpan timeOut, out bool ok, out bool fail)
-		{
-			AutoAlign(timeOut, out ok, out fail);
-		}
-
-		/// <summary>
-		/// Frames the DUT looped back since the counters were reset, and the errors among them.
-		/// </summary>
-		public ErrorRatioMeasurementResult GetErrorRatioMeasurement()
-		{
-			ErrorRatioMeasurementResult result = new ErrorRatioMeasurementResult();
-			if (GetAnalyzerState() == AnalyzerState.Unlocked)
-				return result;
-			result.ReceivedCounter = Math.Floor(m_MeasurementTime.Elapsed.TotalSeconds * Bench.ActualDataRate / BitsPerFrame);
-			result.ErrorCounter = Math.Round(result.ReceivedCounter * Bench.Dut.FrameErrorRatio(Bench));
-			return result;
-		}
-
-		public override AnalyzerState GetAnalyzerState()
-		{
-			return Bench.Dut.InLoopback && Bench.Amplitude > 0 ? AnalyzerState.Locked : AnalyzerState.Unlocked;
-		}
-
-		public override int GetSequencerState()
-		{
-			return m_SequencerState;
-		}
-
-		/// <summary>
-		/// Back to block 1: the DUT sees idle and leaves loopback.
-		/// </summary>
-		public override void RestartSequencer()
-		{
-			m_SequencerState = m_Script == null ? 0 : 1;
-			Bench.Dut.Idle();
-		}
-
-		/// <summary>
-		/// Plays on from block 1: the speed negotiation and the BIST activation reach the DUT and
-		/// the sequencer loops in the data block.
-		/// </summary>
-		public override void BreakSequencerLoop()
-		{
-			if (m_ScriptFirstDataBlock == 0)
-				return;
-			m_SequencerState = m_ScriptFirstDataBlock;
-			Bench.Dut.Activate(Bench);
 		}
 
 		#endregion

@@ -1,0 +1,29 @@
+// Stand-in for the variable ISI channel as a device: it keeps the ISI it is set to.
+namespace TelbeRen.ValiFrame.Instruments
+{
+	/// <summary>
+	/// A variable ISI channel: 0 to 100 percent of its largest inter-symbol interference.
+	/// </summary>
+	public class VFArtekVariableIsi : VFInstrument
+	{
+		public VFArtekVariableIsi()
+			: base("Artek Variable ISI")
+		{
+		}
+
+		/// <summary>
+		/// The ISI at 100 percent.
+		/// </summary>
+		public double MaxIsiSeconds
+		{
+			get { return 100e-12; }
+		}
+
+		public double IsiPercent { get; private set; }
+
+		public void SetIsi(double percent)
+		{
+			IsiPercent = percent;
+		}
+	}
+}
