@@ -19,7 +19,7 @@ namespace TelbeRen.Host
 				case "sata":
 					return SataMode.Run(rest);
 				default:
-					Console.Error.WriteLine("Host driver <driver.dll> <address> [call ...] | Host sata <SataProduct.dll> [k0|k1] [expert] [show] [\"Setting=Value\" ...]");
+					Console.Error.WriteLine("Host driver <driver.dll> <address> [call ...] | Host sata <SataProduct.dll> [k0|k1] [expert] [show] [panel] [\"Setting=Value\" ...]");
 					return 2;
 			}
 		}

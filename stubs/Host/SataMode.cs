@@ -3,16 +3,19 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using TelbeRen.ValiFrame.Base;
 using TelbeRen.ValiFrame.Sequence;
 
 namespace TelbeRen.Host
 {
 	/// <summary>
-	/// Host sata &lt;plug-in.dll&gt; [k0|k1] [expert] [show] ["Setting=Value" ...]: sets the program
-	/// information, creates the station and the product through their VFInstanceCreators, gives
-	/// the station the settings, brings both up (station OnCreate; product attached, OnCreate,
-	/// PreInit, Configure) and prints what they set up.
+	/// Host sata &lt;plug-in.dll&gt; [k0|k1] [expert] [show] [panel] ["Setting=Value" ...]: sets the
+	/// program information, creates the station and the product through their VFInstanceCreators,
+	/// gives the station the settings, brings both up (station OnCreate; product attached,
+	/// OnCreate, PreInit, Configure) and prints what they set up. With panel it is the Station
+	/// Configurator instead: it shows the station's configuration panel and prints the settings
+	/// the panel leaves.
 	/// </summary>
 	static class SataMode
 	{
@@ -20,7 +23,7 @@ namespace TelbeRen.Host
 		{
 			if (args.Length < 1)
 			{
-				Console.Error.WriteLine("Host sata <SataProduct.dll> [k0|k1] [expert] [show] [\"Setting=Value\" ...]");
+				Console.Error.WriteLine("Host sata <SataProduct.dll> [k0|k1] [expert] [show] [panel] [\"Setting=Value\" ...]");
 				return 2;
 			}
 			ProgramInformation.Standard = "SATA";
@@ -55,6 +58,8 @@ namespace TelbeRen.Host
 			Console.WriteLine("instruments in use: " + string.Join(", ", station.InstrumentManager.InstrumentsInUse.Select(i => i.Name + " (" + i.Description + ")")));
 			if (!created)
 				return 1;
+			if (args.Contains("panel"))
+				return ShowPanel(station);
 			Console.WriteLine("connections: " + station.Connections.Count());
 			Console.WriteLine("test-automation plan (" + ProgramInformation.ProductGroup + "): " + station.ProductConfiguration);
 			if (args.Contains("show"))
@@ -73,6 +78,27 @@ namespace TelbeRen.Host
 			foreach (VFProcedureSubset set in product.ProcedureSets)
 				Print(set, "  ");
 			return ok ? 0 : 1;
+		}
+
+		/// <summary>
+		/// Creates the station's panel, has it show the settings and shows it in a window; when the
+		/// window is closed, prints the settings and the instruments in use.
+		/// </summary>
+		static int ShowPanel(VFStation station)
+		{
+			station.CreateConfigPanel();
+			IConfigurationPanel panel = station.ConfigurationPanel;
+			panel.UpdatePanel();
+			using (Form form = new Form())
+			{
+				form.Text = "Station Configurator - " + station.Name;
+				form.ClientSize = panel.Size;
+				form.Controls.Add(panel);
+				Application.Run(form);
+			}
+			Console.WriteLine("station: " + string.Join(" ", station.Properties.Cast<VFObject>().Select(p => "\"" + p.Name + "=" + p + "\"")));
+			Console.WriteLine("instruments in use: " + string.Join(", ", station.InstrumentManager.InstrumentsInUse.Select(i => i.Name)));
+			return 0;
 		}
 
 		/// <summary>
