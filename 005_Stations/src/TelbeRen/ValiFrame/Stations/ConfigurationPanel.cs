@@ -53,7 +53,8 @@ namespace TelbeRen.ValiFrame.Stations
             {
                 ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.M8040A));
             }
-            ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.Oscilloscope));
+            // No scope is offered as detector: the product has no error detector for one, and its
+            // OnCreate refuses it.
         }
 
         private void InitializePowerSwitchList()
