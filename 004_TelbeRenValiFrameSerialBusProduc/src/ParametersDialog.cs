@@ -41,11 +41,12 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     PowerSwitchChannelComboBox.Items.Add(channelNumber);
             }
 
-            // Only Automatic and Custom are offered in the list.
+            // Every sequence is offered; a stored one that is not in the list cannot be read back.
             if (Station.UseAutomatedBistTraining)
             {
                 BistActivationSequenceComboBox.Items.Add(BistActivationSequenceE.Automatic.ToString());
                 BistActivationSequenceComboBox.Items.Add(BistActivationSequenceE.Custom.ToString());
+                BistActivationSequenceComboBox.Items.Add(BistActivationSequenceE.Legacy.ToString());
             }
             else
             {
