@@ -18,6 +18,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         SataProduct m_Product;
         FolderBrowserDialog m_CustomBistSequenceFolderBrowser;
         InfiniiSimCalSettingsForm m_InfiniiSimCalSettingsForm;
+        JBertBistActivationManager m_LegacySequenceManager;
         M8000IsiChannel[] m_CalibratedChannels;
         M8000IsiChannel[] m_UserChannels;
         VFBoolean m_EmulateIsi;
@@ -59,6 +60,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // Created once and kept, so its settings persist across openings; they reach the
             // product only on OK.
             m_InfiniiSimCalSettingsForm = new InfiniiSimCalSettingsForm(Product);
+
+            // The legacy settings are read from the station's N4903B J-BERT.
+            m_LegacySequenceManager = new JBertBistActivationManager(Product, Station.InstrumentManager.DefinedInstruments.OfType<VFAgN4903>().First());
 
             UpdateDialog();
         }
@@ -113,6 +117,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             }
 
             CustomSequenceFolderTextBox.Text = Product.CustomBistActivationSequenceFolder.Value;
+            UpdateLegacySequenceComboBox();
+            LegacySequenceComboBox.Text = Product.JBertBistActivationSetting.Value;
 
             DeEmphasisGroupBox.Enabled = Product.Bert.SupportsDeEmphasis;
             // Without generator support, de-emphasis is shown, and then saved, as off.
@@ -200,6 +206,18 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 // The list is rebuilt each time so a value added through Validating appears in it.
                 DeEmphasisComboBox.Text = Product.DeEmphasis.ToString();
             }
+        }
+
+        /// <summary>
+        /// Lists the settings in the legacy library, a folder each, and keeps the text.
+        /// </summary>
+        private void UpdateLegacySequenceComboBox()
+        {
+            string text = LegacySequenceComboBox.Text;
+            LegacySequenceComboBox.Items.Clear();
+            if (Directory.Exists(m_LegacySequenceManager.SataBistSettingsRoot))
+                LegacySequenceComboBox.Items.AddRange(new DirectoryInfo(m_LegacySequenceManager.SataBistSettingsRoot).GetDirectories().Select(folder => folder.Name).ToArray());
+            LegacySequenceComboBox.Text = text;
         }
 
         #endregion
@@ -354,6 +372,17 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         private void SequenceComboBox_SelectionChangeCommitted(object sender, EventArgs e)
         {
             Product.UseDefaultJBertActivationSetting = false;
+        }
+
+        private void ManageLegacySequencesButton_Click(object sender, EventArgs e)
+        {
+            // The form lists the library's folder, which a fresh installation does not have yet.
+            Directory.CreateDirectory(m_LegacySequenceManager.SataBistSettingsRoot);
+            using (ConfigureBistTrainingForm form = new ConfigureBistTrainingForm(m_LegacySequenceManager))
+            {
+                form.ShowDialog(this);
+            }
+            UpdateLegacySequenceComboBox();
         }
 
         private void CustomSequenceFolderBrowseButton_Click(object sender, EventArgs e)
@@ -869,6 +898,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             this.ManageLegacySequencesButton.TabIndex = 33;
             this.ManageLegacySequencesButton.Text = "Manage Sequences";
             this.ManageLegacySequencesButton.UseVisualStyleBackColor = true;
+            this.ManageLegacySequencesButton.Click += new System.EventHandler(this.ManageLegacySequencesButton_Click);
             // 
             // LegacySequenceComboBox
             // 
