@@ -52,7 +52,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct {
 		private void SettingNameComboBox_TextChanged(object sender, EventArgs e) {
 			string text = SettingNameComboBox.Text;
 
-			char[] invalidChars = Path.GetInvalidPathChars();
+			// The name is a folder name: path characters such as '/' would make it a folder in
+			// another setting's folder.
+			char[] invalidChars = Path.GetInvalidFileNameChars();
 			// Writing Text back re-raises TextChanged, so the return leaves the button states to
 			// the second pass with cleaned text. For example, "ab|c" becomes "abc".
 			if (text.IndexOfAny(invalidChars) != -1) {
@@ -79,9 +81,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct {
 			if (m_Manager.ImportSetting(name, DataRateComboBox.Text)) {
 				UserInteraction.ShowMessage("Successfully imported data for \"" + name + "\" with data rate " + DataRateComboBox.Text + ".", "Import Successful");
 				UpdateSettingNameComboBoxItems();
-				// Restoring the name re-runs TextChanged, which now enables Remove because the
-				// setting exists.
+				// Restoring the same name raises no TextChanged, so the check is run again here; it
+				// now enables Remove because the setting exists.
 				SettingNameComboBox.Text = name;
+				SettingNameComboBox_TextChanged(SettingNameComboBox, EventArgs.Empty);
 			} else {
 				UserInteraction.ShowMessage("Importing data for \"" + name + "\" with data rate " + DataRateComboBox.Text + " failed.\nPossible reasons:\n - N4903B set to offline in the StationConfigurator\n - Sequence in the N4903B uses Aux Data in 'Second Channel' mode", "Import Failed");
 			}
