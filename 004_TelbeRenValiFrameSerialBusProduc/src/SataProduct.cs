@@ -1551,11 +1551,12 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			}
 
 			// A path still unrooted after the colon cleanup is placed under "c:\", so "filters\x"
-			// becomes "c:\filters\x"; the result is always rooted.
+			// becomes "c:\filters\x" (under "/" where paths have no drive, as on Mono under
+			// Linux, so that the result is rooted there too); the result is always rooted.
 			if (!Path.IsPathRooted(filePath))
 			{
 				// Add any root.
-				filePath = Path.Combine(@"c:\", filePath);
+				filePath = Path.Combine(Path.DirectorySeparatorChar == '\\' ? @"c:\" : "/", filePath);
 			}
 
 			// Remove each colon, except the one of the root.

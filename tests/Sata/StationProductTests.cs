@@ -95,6 +95,8 @@ namespace TelbeRen.Tests.Sata
 				Assert.True(setup.BringUp());
 				setup.Product.CustomChannelTransferFunctionFile.Value = "/filters/cus:tom/channel.txt";
 				Assert.Equal("/filters/custom/channel.tf4", setup.Product.CustomChannelTransferFunctionFile.Value);
+				setup.Product.CustomChannelPlusCicTransferFunctionFile.Value = "filters/cic";
+				Assert.Equal("/filters/cic.tf4", setup.Product.CustomChannelPlusCicTransferFunctionFile.Value);
 				setup.Product.CicTransferFunctionFile.Value = "";
 				Assert.Equal("", setup.Product.CicTransferFunctionFile.Value);
 			}
