@@ -70,23 +70,45 @@ namespace TelbeRen.ValiFrame.Instruments
 				m_MeasurementTime.Start();
 		}
 
+		public SignalPolarityType InputPolarity { get; private set; }
+
 		public void SetInputPolarity(SignalPolarityType polarity)
 		{
-		}
-
-		public void AutoAlign(TimeSpan timeOut, out bool ok, out bool fail)
-		{
-			ok = GetAnalyzerState() == AnalyzerState.Locked;
-			fail = !ok;
-		}
-
-		public void TimeCenter(TimeSpan timeOut, out bool ok, out bool fail)
-		{
-			AutoAlign(timeOut, out ok, out fail);
+			InputPolarity = polarity;
 		}
 
 		/// <summary>
-		/// Frames the DUT looped back since the counters were reset, and the errors among them.
+		/// Where in the eye the analyzer samples: the delay in UI and the threshold in V, NaN
+		/// until an alignment has set them.
+		/// </summary>
+		public double SampleDelayUI { get; private set; } = double.NaN;
+
+		public double SampleThresholdVolt { get; private set; } = double.NaN;
+
+		/// <summary>
+		/// Moves the sampling point to the centre of the eye in time and voltage; it needs data.
+		/// </summary>
+		public void AutoAlign(TimeSpan timeOut, out bool ok, out bool fail)
+		{
+			TimeCenter(timeOut, out ok, out fail);
+			if (ok)
+				SampleThresholdVolt = 0;
+		}
+
+		/// <summary>
+		/// Moves the sampling point to the centre of the eye in time only.
+		/// </summary>
+		public void TimeCenter(TimeSpan timeOut, out bool ok, out bool fail)
+		{
+			ok = GetAnalyzerState() == AnalyzerState.Locked;
+			fail = !ok;
+			if (ok)
+				SampleDelayUI = 0.5;
+		}
+
+		/// <summary>
+		/// Frames the DUT looped back since the counters were reset, and the whole errors expected
+		/// among them.
 		/// </summary>
 		public ErrorRatioMeasurementResult GetErrorRatioMeasurement()
 		{
@@ -94,7 +116,7 @@ namespace TelbeRen.ValiFrame.Instruments
 			if (GetAnalyzerState() == AnalyzerState.Unlocked)
 				return result;
 			result.ReceivedCounter = Math.Floor(m_MeasurementTime.Elapsed.TotalSeconds * Bench.ActualDataRate / BitsPerFrame);
-			result.ErrorCounter = Math.Round(result.ReceivedCounter * Bench.Dut.FrameErrorRatio(Bench));
+			result.ErrorCounter = Math.Floor(result.ReceivedCounter * Bench.Dut.FrameErrorRatio(Bench));
 			return result;
 		}
 
