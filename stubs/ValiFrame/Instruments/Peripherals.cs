@@ -1,5 +1,5 @@
-// Stand-ins for peripheral instruments of a SATA station: the power switches and the custom BER
-// reader interface. The devices keep what the code sets.
+// Stand-ins for peripheral instruments of a SATA station: the power switches, one outlet of which
+// powers the bench's DUT, and the custom BER reader interface. The devices keep what the code sets.
 using System;
 using System.Collections.Generic;
 
@@ -38,13 +38,15 @@ namespace TelbeRen.ValiFrame.Instruments
 		}
 
 		/// <summary>
-		/// Channels count from 1.
+		/// Channels count from 1; the bench's DUT hangs on one of them.
 		/// </summary>
 		public void SetState(int channel, bool on)
 		{
 			if (channel < 1 || channel > m_States.Length)
 				throw new VFInstrumentException(Name + " has no channel " + channel);
 			m_States[channel - 1] = on;
+			if (channel == SimulatedBench.Instance.Dut.PowerChannel)
+				SimulatedBench.Instance.Dut.SetPower(on);
 			StateChanged?.Invoke(channel, on);
 		}
 
