@@ -1,7 +1,8 @@
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
-using TelbeRen.ValiFrame.Instruments;
+using TelbeRen.ValiFrame.Base;
+using TelbeRen.ValiFrame.Logging;
+using TelbeRen.ValiFrame.Sequence;
 using TelbeRen.ValiFrame.SerialBusProducts.SataProduct;
 using Xunit;
 
@@ -9,62 +10,57 @@ namespace TelbeRen.Tests.Sata
 {
 	public class BistTrainingTests
 	{
-		/// <summary>
-		/// The J-BERT's pattern paths are Unix ones: the manager splits them with this platform's
-		/// Path, which does not take "C:\..." apart.
-		/// </summary>
-		[Fact]
-		public void LegacySequences_AreImportedFromTheJBertListedRemovedAndChosenInTheParameters()
+		[Theory]
+		[InlineData(PowerCycleModeE.Always, false)]
+		[InlineData(PowerCycleModeE.OnlyOnRetry, true)]
+		public void BistTraining_AsksTheUserToPowerCycleTheDut(PowerCycleModeE mode, bool dutNeedsPowerCycle)
 		{
 			using (SataSetup setup = new SataSetup())
 			{
-				Assert.True(setup.BringUp());
-				SataProduct product = setup.Product;
-				product.BistActivationSequence.Value = BistActivationSequenceE.Legacy;
-				VFAgN4903 jBert = setup.Station.InstrumentManager.DefinedInstruments.OfType<VFAgN4903>().Single();
-				jBert.Sequence = "Block 1: Pattern=/patterns/train.ptrn, Loop; Block 2: Pattern=/patterns/data.ptrn";
-				jBert.Patterns["/patterns/train.ptrn"] = "train bits";
-				string root = new JBertBistActivationManager(product, jBert).SataBistSettingsRoot;
-				using (ConfigureDialog configure = new ConfigureDialog(product))
-				using (ParametersDialog dialog = new ParametersDialog(configure, product))
+				VFProcedureSubset rx = Receiver.AddRxGen1(setup, "Power Cycle Mode=" + mode, "Loopback Training Max Retries=1", "Power Cycle Settling Time=1");
+				Receiver.Dut.NeedsPowerCycle = dutNeedsPowerCycle;
+				setup.User.OnMessage = m =>
 				{
-					Assert.True(Screens.Find<GroupBox>(dialog, "LegacySequenceGroupBox").Enabled);
-					string typed = null;
-					bool removable = false;
-					string[] listed = null;
-					Screens.OnDialog<ConfigureBistTrainingForm>(() => Screens.Click(dialog, "ManageLegacySequencesButton"), form =>
+					if (m.StartsWith("Please power cycle the Device now"))
 					{
-						ComboBox name = Screens.Find<ComboBox>(form, "SettingNameComboBox");
-						name.Text = "Host/Gen2";
-						typed = name.Text;
-						Screens.Find<ComboBox>(form, "DataRateComboBox").SelectedIndex = 1;
-						Screens.Click(form, "ImportSettingButton");
-						name.Text = "Old";
-						Screens.Click(form, "ImportSettingButton");
-						removable = Screens.Find<Button>(form, "RemoveSettingButton").Enabled;
-						Screens.Click(form, "RemoveSettingButton");
-						listed = Screens.Items(name);
-						Screens.Click(form, "CloseButton");
-					});
-					Assert.Equal("HostGen2", typed);
-					Assert.True(removable);
-					Assert.Equal(new[] { "HostGen2" }, listed);
-					string rate = Path.Combine(root, "HostGen2", "DataRate3G");
-					Assert.Equal("train bits", File.ReadAllText(Path.Combine(rate, "train.ptrn")));
-					string sequence = File.ReadAllText(Path.Combine(rate, "BistLActivation.seq"));
-					Assert.StartsWith("Block 1: Pattern=[DefaultPatternFolder]VF_train.ptrn, Loop;\n Block 2: Pattern=", sequence);
-					Assert.EndsWith("[Pattern]", sequence);
-					Assert.Equal("SingleChannel = False", File.ReadAllText(Path.Combine(root, "HostGen2", "flags.txt")));
+						Receiver.Dut.SetPower(false);
+						Receiver.Dut.SetPower(true);
+					}
+				};
+				Assert.Equal(ProcedureResultType.Passed, Receiver.Run(setup, rx.Get<ReceiverDataRateTest>()));
+				Assert.Single(setup.User.Messages, m => m.StartsWith("Please power cycle"));
+				Assert.Equal(1, Receiver.Dut.PowerCycles);
+				Assert.Contains("BIST-L training succeeded.", SataSetup.Log(VFLogLevel.Info));
+			}
+		}
 
-					ComboBox legacy = Screens.Find<ComboBox>(dialog, "LegacySequenceComboBox");
-					Assert.Equal(new[] { "HostGen2" }, Screens.Items(legacy));
-					legacy.SelectedIndex = 0;
-					Screens.Click(dialog, "OkButton");
-					Assert.Equal("HostGen2", product.JBertBistActivationSetting.Value);
-				}
-				// The library's folder is fixed when the manager is first used, maybe under an
-				// earlier test's data root.
-				Directory.Delete(Path.GetFullPath(Path.Combine(root, "..", "..", "..")), true);
+		[Fact]
+		public void RetrainDut_CancelsTheLogoTestWhenTheDutCannotBeTrainedWithoutPowerCycle()
+		{
+			using (SataSetup setup = new SataSetup())
+			{
+				ReceiverLogoTest test = Receiver.AddRxGen1(setup).Get<ReceiverLogoTest>("Test Duration=1");
+				Receiver.Dut.NeedsPowerCycle = true;
+				Assert.Equal(ProcedureResultType.Canceled, Receiver.Run(setup, test));
+				Assert.Empty(Receiver.Rows(test));
+				Assert.DoesNotContain(setup.User.Messages, m => m.StartsWith("Please power cycle"));
+				Assert.Contains("DUT out of BIST-L, re-training failed. Test canceled.", SataSetup.Log(VFLogLevel.Critical));
+			}
+		}
+
+		[Fact]
+		public void BistTraining_PlaysTheCustomActivationSequenceFromItsFolder()
+		{
+			using (SataSetup setup = new SataSetup())
+			{
+				VFProcedureSubset rx = Receiver.AddRxGen1(setup);
+				setup.Product.BistActivationSequence.Value = BistActivationSequenceE.Custom;
+				string folder = setup.Product.CustomBistActivationSequenceFolder.Value;
+				Directory.CreateDirectory(folder);
+				File.WriteAllText(Path.Combine(folder, "M8020A.seq"), "Block 1: Loop Idle until break\nBlock 2: COMINIT\nBlock 3: COMWAKE\nBlock 4: Speed negotiation\nBlock 5: BIST activation\nBlock 6: Loop [Pattern]\nFirstDataBlock=6\n");
+				Assert.Equal(ProcedureResultType.Passed, Receiver.Run(setup, rx.Get<ReceiverDataRateTest>()));
+				Assert.Equal(6, setup.Product.Bert.FirstDataBlockNo);
+				Assert.Equal(6, setup.Station.FrameGenerator.GetSequencerState());
 			}
 		}
 	}
