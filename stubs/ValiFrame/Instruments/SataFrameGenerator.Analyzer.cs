@@ -19,6 +19,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		public void SetScript(string script, string name)
 		{
 			m_Script = script;
+			Bench.Pattern = LoopedPattern(script);
 			m_SequencerState = 0;
 			m_ScriptFirstDataBlock = 0;
 			string line = (script ?? "").Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(SataScriptGenerator.FirstDataBlockKey));

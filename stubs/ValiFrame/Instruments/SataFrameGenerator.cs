@@ -164,6 +164,15 @@ namespace TelbeRen.ValiFrame.Instruments
 				table.MonotonyY = MonotonyType.Rising;
 		}
 
+		/// <summary>
+		/// The pattern a script leaves the generator playing: the one its last block loops.
+		/// </summary>
+		static string LoopedPattern(string script)
+		{
+			string loop = (script ?? "").Split('\n').Select(l => l.Trim()).LastOrDefault(l => l.Contains("Loop "));
+			return loop == null ? null : loop.Substring(loop.IndexOf("Loop ") + 5).Split(' ')[0];
+		}
+
 		public static M8000IsiChannel GetChannelFromCalTable(VFCalTable calTable)
 		{
 			string channel;
@@ -306,11 +315,12 @@ namespace TelbeRen.ValiFrame.Instruments
 		}
 
 		/// <summary>
-		/// The highest frequency of sinusoidal jitter the generator modulates.
+		/// The highest frequency of sinusoidal jitter at which the generator reaches its largest
+		/// amplitude.
 		/// </summary>
 		public double GetMaxSjFrequency()
 		{
-			return 250e6;
+			return SimulatedBench.FullSinusoidalJitterFrequency;
 		}
 
 		public void SetInternalIsiCustomChannel(M8000IsiChannel channel)

@@ -2,6 +2,7 @@
 // from its settings, the cable to the oscilloscope, and the device under test that receives the
 // signal, loops it back to the analyzer and makes errors when the stress is beyond its tolerance.
 using System;
+using System.Linq;
 
 namespace TelbeRen.ValiFrame.Instruments
 {
@@ -54,6 +55,11 @@ namespace TelbeRen.ValiFrame.Instruments
 
 		public bool OutputsEnabled { get; set; } = true;
 
+		/// <summary>
+		/// The pattern the generator loops, as its script names it; null before a script is loaded.
+		/// </summary>
+		public string Pattern { get; set; }
+
 		#endregion
 
 		#region Signal at the DUT and at the oscilloscope
@@ -67,6 +73,22 @@ namespace TelbeRen.ValiFrame.Instruments
 		/// Random jitter of the generator with nothing added, in UI peak-to-peak (14 sigma).
 		/// </summary>
 		public const double IntrinsicRandomJitterUI = 0.03;
+
+		/// <summary>
+		/// Up to this frequency the generator sets its largest sinusoidal jitter; above it less.
+		/// </summary>
+		public const double FullSinusoidalJitterFrequency = 100e6;
+
+		/// <summary>
+		/// Time an edge takes from its zero crossing to the bit's level, in s.
+		/// </summary>
+		public const double EdgeSeconds = 50e-12;
+
+		/// <summary>
+		/// Patterns whose runs all have one length: each edge starts from a settled level, so
+		/// inter-symbol interference moves none of their crossings.
+		/// </summary>
+		static readonly string[] UniformRunPatterns = { "CLK", "Dual" };
 
 		public double UnitInterval
 		{
@@ -106,7 +128,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
 		public double IsiUI
 		{
-			get { return (InternalIsiSeconds + ChannelIsiSeconds) * ActualDataRate; }
+			get { return UniformRunPatterns.Contains(Pattern) ? 0 : (InternalIsiSeconds + ChannelIsiSeconds) * ActualDataRate; }
 		}
 
 		public double TotalJitterUI
@@ -115,12 +137,40 @@ namespace TelbeRen.ValiFrame.Instruments
 		}
 
 		/// <summary>
+		/// Differential level of a bit after a transition, in V: half the amplitude.
+		/// </summary>
+		public double TransitionBitLevel
+		{
+			get { return Amplitude / 2; }
+		}
+
+		/// <summary>
+		/// Differential level of a bit that repeats the bit before, lowered by the de-emphasis.
+		/// </summary>
+		public double NonTransitionBitLevel
+		{
+			get { return TransitionBitLevel * Math.Pow(10, DeEmphasisDb / 20); }
+		}
+
+		/// <summary>
+		/// The share of its level (-1 to 1) the latest bit has reached at a time from the eye
+		/// centre, in s: edges run linearly from their crossing to the level in EdgeSeconds, and
+		/// the total jitter spreads the crossings around half a unit interval either side.
+		/// </summary>
+		public double WorstLevelShare(double time)
+		{
+			double fromCentre = Math.Abs(time - Math.Round(time / UnitInterval) * UnitInterval);
+			double margin = UnitInterval / 2 - fromCentre - TotalJitterUI * UnitInterval / 2;
+			return Math.Max(-1, Math.Min(1, margin / EdgeSeconds));
+		}
+
+		/// <summary>
 		/// The largest sinusoidal jitter the generator can set at a frequency, next to the given
 		/// random jitter, in UI.
 		/// </summary>
 		public static double MaxSetSinusoidalJitterUI(double frequency, double setRandomJitterUI)
 		{
-			double limit = frequency <= 100e6 ? 0.8 : 0.8 * 100e6 / frequency;
+			double limit = frequency <= FullSinusoidalJitterFrequency ? 0.8 : 0.8 * FullSinusoidalJitterFrequency / frequency;
 			return Math.Max(0, limit - setRandomJitterUI);
 		}
 

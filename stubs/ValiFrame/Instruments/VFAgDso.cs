@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TelbeRen.ValiFrame.Base;
 
 namespace TelbeRen.ValiFrame.Instruments
 {
@@ -44,6 +45,9 @@ namespace TelbeRen.ValiFrame.Instruments
 
 	public enum MaskFoldingTypeE { NoOffset, ManualOffset, NotFolded, NonTransitionsFolded, MaskOpenedPartially, MaskOpenedFully }
 
+	/// <summary>
+	/// The direction of a histogram's bars: horizontal bars count voltages, vertical bars times.
+	/// </summary>
 	public enum HistogramAxisE { Vertical, Horizontal }
 
 	public enum EzJitDataLengthModeE { Predefined, Custom }
@@ -224,11 +228,17 @@ namespace TelbeRen.ValiFrame.Instruments
 
 	public class VFAgDsoChannel : IVFAgDsoChannel
 	{
-		public VFAgDsoChannel(ScopeSourceE source, int index)
+		readonly Action<ScopeSourceE> m_Shown;
+
+		/// <summary>
+		/// shown is told when the channel is switched on.
+		/// </summary>
+		public VFAgDsoChannel(ScopeSourceE source, int index, Action<ScopeSourceE> shown)
 		{
 			Source = source;
 			Index = index;
 			Scale = 0.1;
+			m_Shown = shown;
 		}
 
 		public ScopeSourceE Source { get; private set; }
@@ -247,7 +257,12 @@ namespace TelbeRen.ValiFrame.Instruments
 
 		public string TransferFunctionFile { get; private set; } = "";
 
-		public void SetDisplay(bool display) { Display = display; }
+		public void SetDisplay(bool display)
+		{
+			Display = display;
+			if (display)
+				m_Shown(Source);
+		}
 
 		/// <summary>
 		/// The range spans eight divisions.
@@ -283,7 +298,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			m_model.Value = "UXR0134A";
 			m_company.Value = "Keysight Technologies";
-			m_Channels = Enum.GetValues(typeof(ScopeSourceE)).Cast<ScopeSourceE>().ToDictionary(s => s, s => new VFAgDsoChannel(s, (int)s + 1));
+			m_Channels = Enum.GetValues(typeof(ScopeSourceE)).Cast<ScopeSourceE>().ToDictionary(s => s, s => new VFAgDsoChannel(s, (int)s + 1, shown => DisplayedSource = shown));
 		}
 
 		public int NumberOfChannels
@@ -365,7 +380,20 @@ namespace TelbeRen.ValiFrame.Instruments
 
 		public double HistogramHorizontalRight { get; private set; }
 
+		/// <summary>
+		/// The source switched on last, which the histogram and the jitter analysis measure.
+		/// </summary>
 		public ScopeSourceE DisplayedSource { get; private set; }
+
+		/// <summary>
+		/// The two sources each math function subtracts.
+		/// </summary>
+		public Dictionary<ScopeSourceE, ScopeSourceE[]> MathOperands { get; } = new Dictionary<ScopeSourceE, ScopeSourceE[]>();
+
+		/// <summary>
+		/// An acquisition was taken since the display was last cleared.
+		/// </summary>
+		public bool Acquired { get; private set; }
 
 		public EqualizerSourceE EqualizerSource { get; private set; }
 
@@ -426,7 +454,10 @@ namespace TelbeRen.ValiFrame.Instruments
 		/// <summary>
 		/// The math functions hold the difference of two channels.
 		/// </summary>
-		public void SetMathFunction(DsoMathFunctionE function, DSOFunctionE operation, ScopeSourceE source1, ScopeSourceE source2) { }
+		public void SetMathFunction(DsoMathFunctionE function, DSOFunctionE operation, ScopeSourceE source1, ScopeSourceE source2)
+		{
+			MathOperands[VFUtilities.ParseEnum<ScopeSourceE>(function.ToString())] = new[] { source1, source2 };
+		}
 
 		public void SetInterpolate(bool interpolate) { Interpolate = interpolate; }
 
@@ -441,10 +472,7 @@ namespace TelbeRen.ValiFrame.Instruments
 		{
 			m_Channels[source].SetDisplay(display);
 			if (display)
-			{
-				DisplayedSource = source;
 				EqualizerSource = equalizer;
-			}
 		}
 
 		public void SetMaskFoldingBit(MaskFoldingTypeE folding, ScopeSourceE source) { MaskFolding = folding; }
@@ -463,7 +491,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
 		public void StopAcquiring() { Running = false; }
 
-		public void ClearDisplay() { }
+		public void ClearDisplay() { Acquired = false; }
 
 		public void SetHistogramAxis(HistogramAxisE axis) { HistogramAxis = axis; }
 

@@ -1,4 +1,5 @@
-// Stand-in for the variable ISI channel as a device: it keeps the ISI it is set to.
+// Stand-in for the variable ISI channel as a device: it keeps the ISI it is set to and puts it
+// into the bench's signal path.
 namespace TelbeRen.ValiFrame.Instruments
 {
 	/// <summary>
@@ -21,9 +22,14 @@ namespace TelbeRen.ValiFrame.Instruments
 
 		public double IsiPercent { get; private set; }
 
+		/// <summary>
+		/// The shortest setting still spreads each bit by 15 percent of the largest ISI; the rest
+		/// grows with the setting.
+		/// </summary>
 		public void SetIsi(double percent)
 		{
 			IsiPercent = percent;
+			SimulatedBench.Instance.ChannelIsiSeconds = MaxIsiSeconds * (0.15 + 0.85 * percent / 100);
 		}
 	}
 }

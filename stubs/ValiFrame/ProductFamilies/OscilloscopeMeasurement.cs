@@ -29,9 +29,9 @@ namespace TelbeRen.ValiFrame.ProductFamilies.SerialBusFamily
 		}
 
 		/// <summary>
-		/// Measures the channel's peak-to-peak amplitude with a vertical histogram, widening the
-		/// range by the factor until the signal fits, up to the given number of tries, and scales
-		/// the channel to it.
+		/// Measures the channel's peak-to-peak amplitude with a histogram of its voltages,
+		/// widening the range by the factor until the signal fits, up to the given number of tries,
+		/// and scales the channel to it.
 		/// </summary>
 		public double MeasureAmplitudePeakPeak(IVFAgDsoChannel channel, int tries, double minRange, double initialRange, double factor)
 		{
@@ -40,7 +40,7 @@ namespace TelbeRen.ValiFrame.ProductFamilies.SerialBusFamily
 			for (int i = 0; i < tries; i++)
 			{
 				channel.SetRange(range);
-				m_Dso.SetHistogramAxis(HistogramAxisE.Vertical);
+				m_Dso.SetHistogramAxis(HistogramAxisE.Horizontal);
 				m_Dso.SetHistogramVerticalLimits(range / 2, -range / 2);
 				m_Dso.SetHistogramHorizontalLimits(-m_Dso.GetTimeBaseScale() * 5, m_Dso.GetTimeBaseScale() * 5);
 				m_Dso.SetHistogramDisplay(true);
