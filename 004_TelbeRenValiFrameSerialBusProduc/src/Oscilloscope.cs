@@ -469,7 +469,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // point, and plus and minus twice the expected amplitude vertically.
             m_Dso.SetHistogramHorizontalLimits(-m_Dso.GetTimeBaseScale() * 5, m_Dso.GetTimeBaseScale() * 5);
             Thread.Sleep(500);
-            m_Dso.SetHistogramAxis(HistogramAxisE.Vertical);
+            m_Dso.SetHistogramAxis(HistogramAxisE.Horizontal);
             Thread.Sleep(500);
             m_Dso.SetHistogramDisplay(true);
             Thread.Sleep(500);
@@ -553,7 +553,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             Thread.Sleep(TimeSpan.FromMilliseconds(50));
             m_Dso.SetHistogramHorizontalLimits(-m_Dso.GetTimeBaseScale() * 5, m_Dso.GetTimeBaseScale() * 5);
             Thread.Sleep(TimeSpan.FromMilliseconds(50));
-            m_Dso.SetHistogramAxis(HistogramAxisE.Vertical);
+            m_Dso.SetHistogramAxis(HistogramAxisE.Horizontal);
             Thread.Sleep(TimeSpan.FromMilliseconds(50));
             m_Dso.SetHistogramDisplay(true);
             int counter = 0;
