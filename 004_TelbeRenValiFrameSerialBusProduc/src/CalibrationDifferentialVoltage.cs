@@ -161,7 +161,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_SetVoltage += (m_StopSetVoltage - m_StartSetVoltage) / 4;
             // Rounding to four decimals stops floating-point drift from pushing the last step just
             // past the stop and skipping it; an overshoot is then clamped to the stop.
-            if (VFMath.Round(m_SetVoltage, 4) <= m_StopSetVoltage)
+            if (VFMath.Round(m_SetVoltage, 4) <= VFMath.Round(m_StopSetVoltage, 4))
             {
                 if (m_SetVoltage > m_StopSetVoltage)
                 {
