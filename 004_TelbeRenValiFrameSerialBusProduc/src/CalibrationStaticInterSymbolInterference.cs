@@ -113,14 +113,14 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             if( fromCaldata )
             {
-                LoadCalParamToGraphTable( FrameGenerator.VariableIsiCalTable, m_GraphTable );
+                LoadCalParamToGraphTable( FrameGenerator.StaticIsiCalTable, m_GraphTable );
             }
             else
             {
                 m_GraphTable.AddParameter( "Test Pattern", "FCOMP", true );
                 m_GraphTable.AddParameter( "Data Generator", VFCalTable.InstrumentToParameter( Product.Bert.Instrument ), true );
 
-                LoadGraphTableParamToCalParam( m_GraphTable, FrameGenerator.VariableIsiCalTable );
+                LoadGraphTableParamToCalParam( m_GraphTable, FrameGenerator.StaticIsiCalTable );
             }
 
             m_GraphTable.AddFurtherColumn( "Measured ISI", UnitType.UnitInterval, -3, 1, 8, false );
