@@ -238,9 +238,13 @@ namespace TelbeRen.ValiFrame.Sequence
 			return CleanUp(sequenceComplete);
 		}
 
+		/// <summary>
+		/// Aborts the run: this procedure ends at its next abort check and the rest are skipped.
+		/// </summary>
 		public void FireAbortRequest()
 		{
 			m_AbortRequested = true;
+			VFSequenceTarget.Sequencer.RequestAbort();
 		}
 
 		public void FireNextStepRequest()
