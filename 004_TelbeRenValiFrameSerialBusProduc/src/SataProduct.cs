@@ -960,6 +960,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
 			if (!calGen1Subset.AddProcedure(new CalibrationDifferentialVoltage(3010004, DataRateE.DataRate1_5G, this.UutType)))
 				return false;
+			if (Station.UseVariableIsiChannel && !calGen1Subset.AddProcedure(new CalibrationVariableInterSymbolInterference(3010022, DataRateE.DataRate1_5G)))
+				return false;
+			if (!calGen1Subset.AddProcedure(new CalibrationStaticInterSymbolInterference(3010005, DataRateE.DataRate1_5G)))
+				return false;
 
 			// The channel is indexed by the data rate's integer value, which assumes the DataRateE
 			// values fit the three-element channel arrays.
@@ -985,6 +989,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
 			if (!calGen2Subset.AddProcedure(new CalibrationDifferentialVoltage(3010008, DataRateE.DataRate3G, this.UutType)))
 				return false;
+			if (Station.UseVariableIsiChannel && !calGen2Subset.AddProcedure(new CalibrationVariableInterSymbolInterference(3010023, DataRateE.DataRate3G)))
+				return false;
+			if (!calGen2Subset.AddProcedure(new CalibrationStaticInterSymbolInterference(3010009, DataRateE.DataRate3G)))
+				return false;
 
 			if (m_SataEmulateIsi.Value)
 				AddInsertionLossProperties(calGen2Subset, m_SataCustomChannels[(int)DataRateE.DataRate3G]);
@@ -1007,6 +1015,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 					return false;
 
 			if (!calGen3Subset.AddProcedure(new CalibrationDifferentialVoltage(3010012, DataRateE.DataRate6G, this.UutType)))
+				return false;
+			if (Station.UseVariableIsiChannel && !calGen3Subset.AddProcedure(new CalibrationVariableInterSymbolInterference(3010024, DataRateE.DataRate6G)))
+				return false;
+			if (!calGen3Subset.AddProcedure(new CalibrationStaticInterSymbolInterference(3010013, DataRateE.DataRate6G)))
 				return false;
 
 			if (m_SataEmulateIsi.Value)
