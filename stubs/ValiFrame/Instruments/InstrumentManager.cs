@@ -53,11 +53,6 @@ namespace TelbeRen.ValiFrame.Instruments
 			return m_Defined.OfType<T>().Cast<IVFInstrument>().Select(i => i.Name).ToList();
 		}
 
-		public IVFInstrument GetInstrument(string name)
-		{
-			return m_Defined.FirstOrDefault(i => i.Name == name);
-		}
-
 		public void ClearInstrumentInUseList()
 		{
 			m_InUse.Clear();

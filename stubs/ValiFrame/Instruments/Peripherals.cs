@@ -50,10 +50,6 @@ namespace TelbeRen.ValiFrame.Instruments
 			StateChanged?.Invoke(channel, on);
 		}
 
-		public bool GetState(int channel)
-		{
-			return m_States[channel - 1];
-		}
 	}
 
 	public class VFNetIo230B : VFPowerSwitch
