@@ -49,7 +49,6 @@ namespace TelbeRen.ValiFrame.Instruments
 				SimulatedBench.Instance.Dut.SetPower(on);
 			StateChanged?.Invoke(channel, on);
 		}
-
 	}
 
 	public class VFNetIo230B : VFPowerSwitch
