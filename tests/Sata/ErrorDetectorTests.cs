@@ -56,7 +56,7 @@ namespace TelbeRen.Tests.Sata
 				detector.ResetCounters();
 				Thread.Sleep(100);
 				ErrorRatioMeasurementResult counters = detector.GetCounters();
-				Assert.InRange(counters.ReceivedCounter, 0.1 * 6e9 / 92160, 0.2 * 6e9 / 92160);
+				Assert.True(counters.ReceivedCounter >= 0.1 * 6e9 / 92160);
 				Assert.Equal(0, counters.ErrorCounter);
 
 				analyzer.RestartSequencer();

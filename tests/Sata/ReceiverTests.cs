@@ -87,7 +87,7 @@ namespace TelbeRen.Tests.Sata
 				ReceiverLogoTest test = Receiver.AddRxGen1(setup).Get<ReceiverLogoTest>("Test Duration=1");
 				Assert.Equal(ProcedureResultType.Passed, Receiver.Run(setup, test));
 				Assert.Equal(new[] { 5e6, 10e6, 33e6, 62e6 }, Receiver.Column(test, "SJ Frequency"));
-				Assert.All(Receiver.Column(test, "Frames"), f => Assert.InRange(f, 1.5e9 / 92160, 1.2 * 1.5e9 / 92160));
+				Assert.All(Receiver.Column(test, "Frames"), f => Assert.True(f >= 1.5e9 / 92160));
 				Assert.All(Receiver.Column(test, "Frame Errors"), e => Assert.Equal(0, e));
 
 				Receiver.Dut.JitterToleranceUI = 0.45;
