@@ -413,7 +413,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     return false;
                 }
 
-                // With AllowedButNotUsed every attempt power cycles. With OnlyOnRetry only the
+                // With Always every attempt power cycles. With OnlyOnRetry only the
                 // second and later attempts do. Any other mode never power cycles here.
                 bool powerCycleRequired = Product.RxPowerCycleMode == PowerCycleModeE.Always ||
                     (Product.RxPowerCycleMode == PowerCycleModeE.OnlyOnRetry && retry > 0);
