@@ -137,11 +137,6 @@ namespace TelbeRen.ValiFrame.Base
 			get { return m_Connections; }
 		}
 
-		public VFConnectionSetup ActiveConnection
-		{
-			get { return m_ActiveConnection; }
-		}
-
 		public IConfigurationPanel ConfigurationPanel
 		{
 			get { return m_ConfigurationPanel; }

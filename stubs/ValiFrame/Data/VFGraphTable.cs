@@ -21,7 +21,6 @@ namespace TelbeRen.ValiFrame.Data
 		public const string ResultColumn = "Result";
 
 		readonly List<KeyValuePair<string, string>> m_Parameters = new List<KeyValuePair<string, string>>();
-		readonly List<string> m_Columns = new List<string>();
 		readonly List<string> m_Plots = new List<string>();
 		readonly List<Dictionary<string, object>> m_Rows = new List<Dictionary<string, object>>();
 
@@ -40,18 +39,11 @@ namespace TelbeRen.ValiFrame.Data
 
 		public PassFailColumnType PassFailColumn { get; set; }
 
-		public bool ViewerAttached { get; set; }
-
 		public string XColumn { get; private set; }
 
 		public IList<string> Plots
 		{
 			get { return m_Plots; }
-		}
-
-		public IList<string> Columns
-		{
-			get { return m_Columns; }
 		}
 
 		public IList<KeyValuePair<string, string>> Parameters
@@ -93,27 +85,22 @@ namespace TelbeRen.ValiFrame.Data
 
 		public void AddFurtherColumn(string name, int width)
 		{
-			m_Columns.Add(name);
 		}
 
 		public void AddFurtherColumn(string name, int width, bool visible)
 		{
-			m_Columns.Add(name);
 		}
 
 		public void AddFurtherColumn(string name, UnitType unit, int exponent)
 		{
-			m_Columns.Add(name);
 		}
 
 		public void AddFurtherColumn(string name, UnitType unit, int exponent, int decimals, int width)
 		{
-			m_Columns.Add(name);
 		}
 
 		public void AddFurtherColumn(string name, UnitType unit, int exponent, int decimals, int width, bool visible)
 		{
-			m_Columns.Add(name);
 		}
 
 		public void DefineXAxis(string name, double min, double max)
@@ -143,13 +130,11 @@ namespace TelbeRen.ValiFrame.Data
 		public void AddXColumn(string name, int decimals = 0, int width = 8)
 		{
 			XColumn = name;
-			m_Columns.Add(name);
 		}
 
 		public void AddY1Plot(string name, int decimals, int width = 8, bool showPoints = true)
 		{
 			m_Plots.Add(name);
-			m_Columns.Add(name);
 		}
 
 		#endregion

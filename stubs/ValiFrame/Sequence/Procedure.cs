@@ -282,8 +282,6 @@ namespace TelbeRen.ValiFrame.Sequence
 		/// </summary>
 		protected void AttachViewer(bool show = false)
 		{
-			if (m_GraphTable != null)
-				m_GraphTable.ViewerAttached = true;
 		}
 
 		VFGraphTable Table(string table)
