@@ -190,17 +190,18 @@ namespace TelbeRen.Tests.Sata
 			using (SataSetup setup = new SataSetup())
 			{
 				ReceiverDataRateTest test = Receiver.AddRxGen1(setup).Get<ReceiverDataRateTest>("Test Duration=6");
+				DateTime abortRequested = DateTime.MaxValue;
 				Thread user = new Thread(() =>
 				{
 					while (!SataSetup.Log(VFLogLevel.Info).Contains("BIST-L training succeeded."))
 						Thread.Sleep(50);
 					Thread.Sleep(1000);
+					abortRequested = DateTime.Now;
 					VFSequenceTarget.Sequencer.RequestAbort();
 				});
 				user.Start();
-				DateTime start = DateTime.Now;
 				Assert.False(VFSequenceTarget.Sequencer.Run(setup.Product, test));
-				Assert.InRange(DateTime.Now - start, TimeSpan.Zero, TimeSpan.FromSeconds(8));
+				Assert.InRange(DateTime.Now - abortRequested, TimeSpan.Zero, TimeSpan.FromSeconds(3));
 				Assert.Equal(ProcedureResultType.None, test.Result.Value);
 				Assert.Empty(Receiver.Rows(test));
 			}
