@@ -84,9 +84,12 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 String patternFileName = Path.GetFileName(patternPath);
                 s = s.Replace(patternFileName, "VF_" + patternFileName);
             }
-            // Replace the data pattern with a placeholder
-            String dataPattern2 = Path.GetFileName(savedPatterns[savedPatterns.Count - 1]);
-            s = s.Replace(dataPattern2, @"[Pattern]");
+            // Replace the data pattern with a placeholder; a sequence of built-in patterns only has none.
+            if (savedPatterns.Count > 0)
+            {
+                String dataPattern2 = Path.GetFileName(savedPatterns[savedPatterns.Count - 1]);
+                s = s.Replace(dataPattern2, @"[Pattern]");
+            }
 
             // Write resulting sequence file to file.
             File.WriteAllText(Path.Combine(settingRateFolder, @"BistLActivation.seq"), s);

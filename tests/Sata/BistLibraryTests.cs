@@ -40,6 +40,8 @@ namespace TelbeRen.Tests.Sata
 						Screens.Find<ComboBox>(form, "DataRateComboBox").SelectedIndex = 1;
 						Screens.Click(form, "ImportSettingButton");
 						name.Text = "Old";
+						// A sequence of built-in patterns only saves no pattern file.
+						jBert.Sequence = "Block 1: Pattern=PRBS2^7-1, Loop";
 						Screens.Click(form, "ImportSettingButton");
 						removable = Screens.Find<Button>(form, "RemoveSettingButton").Enabled;
 						Screens.Click(form, "RemoveSettingButton");
@@ -47,6 +49,7 @@ namespace TelbeRen.Tests.Sata
 						Screens.Click(form, "CloseButton");
 					});
 					Assert.Equal("HostGen2", typed);
+					Assert.Contains("Successfully imported data for \"Old\" with data rate 3.0 GBit/s.", setup.User.Messages);
 					Assert.True(removable);
 					Assert.Equal(new[] { "HostGen2" }, listed);
 					string rate = Path.Combine(root, "HostGen2", "DataRate3G");
