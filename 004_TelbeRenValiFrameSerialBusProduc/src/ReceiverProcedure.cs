@@ -19,6 +19,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         protected VFValue m_SscFrequency;
 
         FerProgressDialog m_ProgressDialog;
+        ManualResetEvent m_ProgressDialogShown = new ManualResetEvent(false);
 
         /// <summary>
         /// Returns a list with instruments required for RX tests.
@@ -697,7 +698,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         private void StartProgressDialog()
         {
             // ShowDialog blocks, so the dialog runs on its own thread. m_ProgressDialog is
-            // assigned on that thread, not on the caller's.
+            // assigned on that thread, not on the caller's, before m_ProgressDialogShown is set.
+            m_ProgressDialogShown.Reset();
             Thread thread = new Thread(CreateProgressDialog) { Name = "Progress Dialog Thread" };
             thread.Start();
         }
@@ -705,14 +707,14 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         private void CreateProgressDialog()
         {
             m_ProgressDialog = new FerProgressDialog();
+            m_ProgressDialog.Shown += (sender, e) => m_ProgressDialogShown.Set();
             m_ProgressDialog.ShowDialog();
         }
 
         private void InitializeProgressDialog()
         {
-            // The 500 ms pause gives the dialog thread time to create the dialog before its fields
-            // are set.
-            Thread.Sleep(500);
+            // The dialog thread must have created and shown the dialog before its fields are set.
+            m_ProgressDialogShown.WaitOne();
             m_ProgressDialog.SetSjFrequency(SJFreq);
             m_ProgressDialog.SetSjLevel(SJLevel);
             m_ProgressDialog.SetRjLevel(RJLevel);
