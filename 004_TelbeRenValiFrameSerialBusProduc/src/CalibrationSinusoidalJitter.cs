@@ -144,21 +144,21 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             Thread.Sleep(500);
             double measuredJitter = MeasureSinusoidalJitterUI();
 
-            // Make sure initial scale factor is in range
-            if (double.IsNaN(measuredJitter))
-            {
-                Log.Critical("Cannot measure sinusoidal jitter. Please check the connections! If the connections are ok try reducing Stop Jitter!");
-                return false;
-            }
             // A reading far below the set value suggests the half-maximum frequency cannot carry
-            // that amplitude. The factor is re-measured at the full stop limit and 5 MHz instead,
-            // and that reading is not checked for NaN again.
+            // that amplitude. The factor is re-measured at the full stop limit and 5 MHz instead.
+            // A NaN reading never compares greater, so it reaches the check below unchanged.
             if (setJitter > 8 * measuredJitter)
             {
                 setJitter = m_StopSetJitter.MaxLimit;
                 SetSinusoidalJitter(setJitter, 5e6);
                 Thread.Sleep(500);
                 measuredJitter = MeasureSinusoidalJitterUI();
+            }
+            // Make sure initial scale factor is in range
+            if (double.IsNaN(measuredJitter))
+            {
+                Log.Critical("Cannot measure sinusoidal jitter. Please check the connections! If the connections are ok try reducing Stop Jitter!");
+                return false;
             }
 
             // The scale factor maps measured jitter above the zero-SJ baseline back to set jitter.
