@@ -22,6 +22,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         public ReceiverLogoTest(int procedureID, DataRateE sataDataRate)
             : base(procedureID, sataDataRate)
         {
+            Description = "Official RSG test";
             if(sataDataRate == DataRateE.DataRate1_5G)
             {
                 Name = "RSG-01 Gen1 Rx Jitter Tolerance Test";
@@ -40,8 +41,6 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 Description = "RSG-03: Gen3 (6 Gbps) Receiver Jitter Tolerance Test.";
                 TableName = "RSG-03";
             }
-
-            Description = "Official RSG test";
         }
 
         #region Initialization
