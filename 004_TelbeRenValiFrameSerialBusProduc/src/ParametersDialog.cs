@@ -417,6 +417,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     m_UserChannels[chn] = tmpCh[chn];
                 }
             }
+            customChannelDialog.Dispose();
         }
 
         /// <summary>
