@@ -518,11 +518,15 @@ namespace TelbeRen.ValiFrame.Stations
                 // other instruments
                 m_Dso = InstrumentManager.AddInstrumentInUse<VFAgDso>();
 
-                // "Manual" means no switch instrument is added. It must match the default value of
-                // m_PowerSwitchType.
+                // "Manual" means no switch instrument is added, and none is kept from an earlier
+                // setting. It must match the default value of m_PowerSwitchType.
                 if (PowerSwitchType != "Manual")
                 {
                     m_PowerSwitch = InstrumentManager.AddInstrumentInUse<IVFPowerSwitch>(PowerSwitchType);
+                }
+                else
+                {
+                    m_PowerSwitch = null;
                 }
 
                 if (UseVariableIsiChannel)
