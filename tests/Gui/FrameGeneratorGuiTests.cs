@@ -12,7 +12,7 @@ using Xunit;
 namespace TelbeRen.Tests.Gui
 {
 	/// <summary>
-	/// The frame generator GUI (003) driven through its main window and Info dialog, as a user
+	/// The frame generator GUI driven through its main window and Info dialog, as a user
 	/// drives them: the window is built from the command line the program hands on.
 	/// </summary>
 	public class FrameGeneratorGuiTests
