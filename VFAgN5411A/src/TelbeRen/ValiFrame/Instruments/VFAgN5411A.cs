@@ -27,7 +27,7 @@ namespace TelbeRen.ValiFrame.Instruments
 
         protected override string ApplicationNameExpectedRemoteResponse
         {
-            // Differs from the start name on line 26: the start command and the expected remote
+            // Differs from the start name above: the start command and the expected remote
             // response are separate strings, so changing one does not change the other.
             get { return "SATA6G Test"; } 
         }

@@ -1,16 +1,15 @@
 using TelbeRen.ValiFrame.Base;
-using TelbeRen.ValiFrame.Instruments;
 
 namespace TelbeRen.ValiFrame.Instruments
 {
-	public class VFInstanceCreator : TelbeRen.ValiFrame.Base.VFComponent
+	public class VFInstanceCreator : VFComponent
 	{
 		public override IVFComponentClass CreateInstance()
 		{
 			// OnCreate runs before the instance is handed out.
-			VFBit2100 Switch = new VFBit2100();
-			((IVFComponentClass)Switch).OnCreate();
-			return Switch;
+			VFBit2100 instrument = new VFBit2100();
+			instrument.OnCreate();
+			return instrument;
 		}
 
 	}
