@@ -21,7 +21,7 @@ namespace TelbeRen.ValiFrame.Stations
 
             InitializeComponent();
             SetVisibleGeneratorTypes();
-            SetVisibleErrorDetectorTypess();
+            SetVisibleErrorDetectorTypes();
 
             BistControlComboBox.Items.Add(UnderscoreToSpace(SataProduct.RxTestBistControlE.Automated));
             BistControlComboBox.Items.Add(UnderscoreToSpace(SataProduct.RxTestBistControlE.NoAutomatedBist));
@@ -46,7 +46,7 @@ namespace TelbeRen.ValiFrame.Stations
             }
         }
 
-        private void SetVisibleErrorDetectorTypess()
+        private void SetVisibleErrorDetectorTypes()
         {
             ErrorDetectorComboBox.Items.Add(UnderscoreToSpace(SataProduct.ErrorDetectorE.M8020A));
             if (m_Station.IsProductGroupK1())
