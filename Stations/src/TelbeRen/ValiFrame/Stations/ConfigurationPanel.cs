@@ -98,9 +98,9 @@ namespace TelbeRen.ValiFrame.Stations
             // 4. Resize generator picturebox
             DataGeneratorPictureBox.Size = new System.Drawing.Size(dataGeneratorWidthOld, dataGeneratorHeightNew);
             // 5. Calculate generator vertical location for new height
-            int DataGeneratorLocationYNew = dataGeneratorLocationYOld + dataGeneratorHeightOld - dataGeneratorHeightNew;
+            int dataGeneratorLocationYNew = dataGeneratorLocationYOld + dataGeneratorHeightOld - dataGeneratorHeightNew;
             // 6. Relocate generator picturebox
-            DataGeneratorPictureBox.Location = new System.Drawing.Point(dataGeneratorLocationX, DataGeneratorLocationYNew);
+            DataGeneratorPictureBox.Location = new System.Drawing.Point(dataGeneratorLocationX, dataGeneratorLocationYNew);
             // 7. Size and location of scope picturebox is fixed. Update only image. 
             ScopePictureBox.Image = GetImage(Path.Combine("Instruments", "Photographic", "UXR0134A.png"));
 
