@@ -115,9 +115,9 @@ namespace TelbeRen.ValiFrame.Stations
 
         private Bitmap GetImage(string imageName)
         {
-            string proPicture = Path.Combine(VFDirectories.Images(ProgramInformation.Standard), imageName);
+            string picturePath = Path.Combine(VFDirectories.Images(ProgramInformation.Standard), imageName);
 
-            return TryGetImage(proPicture);
+            return TryGetImage(picturePath);
         }
 
         private void DataGeneratorComboBox_SelectionChangeCommitted(object sender, EventArgs e)
