@@ -304,7 +304,7 @@ namespace TelbeRen.ValiFrame.Stations
                     connectionInfo.M8000System = DataGenerator.Address;
                     break;
                 default:
-                    // The NotSupportedException covers every generator type except JBert and
+                    // The NotSupportedException covers every generator type except M8020A and
                     // M8040A.
                     throw new NotSupportedException();
             }
@@ -510,7 +510,7 @@ namespace TelbeRen.ValiFrame.Stations
                         m_M8000 = InstrumentManager.AddInstrumentInUse<M8040A>();
                         break;
                     default:
-                        // Any generator type other than JBert or M8040A ends up here. The catch
+                        // Any generator type other than M8020A or M8040A ends up here. The catch
                         // below turns it into a logged warning and a false return.
                         throw new ArgumentOutOfRangeException();
                 }
