@@ -125,8 +125,8 @@ namespace TelbeRen.ValiFrame.Stations
             // Reverses UnderscoreToSpace; the parse only works if the shown text is the enum name
             // with underscores turned into spaces.
             m_Station.DataGeneratorType = VFUtilities.ParseEnum<SataProduct.DataGeneratorE>(SpaceToUnderscore(DataGeneratorComboBox.Text));
-            // The generator and the error detector must be the same M8000 or M8040 family. A UXR
-            // detector pairs with either generator, so it is left unchanged.
+            // The generator and the error detector must be the same M8000 or M8040 family. An
+            // Oscilloscope detector pairs with either generator, so it is left unchanged.
             if (m_Station.DataGeneratorType == SataProduct.DataGeneratorE.M8020A &&
                 m_Station.ErrorDetectorType == SataProduct.ErrorDetectorE.M8040A)
             {
