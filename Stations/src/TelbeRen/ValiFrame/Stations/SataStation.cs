@@ -19,9 +19,9 @@ namespace TelbeRen.ValiFrame.Stations
         
         private VFFeatureManager m_Protection;
         
-        private VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE> m_DataGeneratorType = new VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE>("Data Generator Type", TelbeRen.ValiFrame.SerialBusProducts.SataProduct.DataGeneratorE.M8020A);
+        private VFEnum<DataGeneratorE> m_DataGeneratorType = new VFEnum<DataGeneratorE>("Data Generator Type", DataGeneratorE.M8020A);
         
-        private VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.ErrorDetectorE> m_ErrorDetectorType = new VFEnum<TelbeRen.ValiFrame.SerialBusProducts.SataProduct.ErrorDetectorE>("Error Detector Type", ErrorDetectorE.M8020A);
+        private VFEnum<ErrorDetectorE> m_ErrorDetectorType = new VFEnum<ErrorDetectorE>("Error Detector Type", ErrorDetectorE.M8020A);
         
         private VFEnum<RxTestBistControlE> m_BistControl = new VFEnum<RxTestBistControlE>("BIST-L Activation Type", RxTestBistControlE.Automated);
         
