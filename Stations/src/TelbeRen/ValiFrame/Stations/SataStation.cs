@@ -216,7 +216,7 @@ namespace TelbeRen.ValiFrame.Stations
             {
                 // The list is rebuilt only on a real change, so setting the same name again does
                 // not touch the instrument list.
-                if ((m_PowerSwitchType.Value != value))
+                if (m_PowerSwitchType.Value != value)
                 {
                     m_PowerSwitchType.Value = value;
                     UpdateInstrumentInUseList();
@@ -242,10 +242,10 @@ namespace TelbeRen.ValiFrame.Stations
             switch (productGroup)
             {
                 case ProductGroupE.K0:
-                    resultName = (resultName + "K0");
+                    resultName = resultName + "K0";
                     break;
                 case ProductGroupE.K1:
-                    resultName = (resultName + "K1");
+                    resultName = resultName + "K1";
                     break;
                 default:
                     // Only K0 and K1 have an embedded plan. Any other group throws instead of
@@ -253,7 +253,7 @@ namespace TelbeRen.ValiFrame.Stations
                     throw new Exception("Unknown \'ProductGroupE\' value \'productGroup\' in \'SataStation.GetProductConfigurationString\'");
             }
 
-            resultName = (resultName + ".json");
+            resultName = resultName + ".json";
             return VFUtilities.GetStringFromEmbeddedResource(GetType(), resultName);
         }
 
@@ -424,7 +424,7 @@ namespace TelbeRen.ValiFrame.Stations
             {
                 // Tables are chosen by name: any table whose name contains "DeEmphasis" uses
                 // baseSubDir, and all other tables use subDirWithDeEmphasis.
-                if ((vfCalTable.Name.Contains("DeEmphasis") == true))
+                if (vfCalTable.Name.Contains("DeEmphasis"))
                 {
                     CalData.LoadCalTableIfExists(vfCalTable, baseSubDir, true);
                 }
