@@ -87,15 +87,15 @@ namespace TelbeRen.FrameGeneratorGui
             // the scroll bar. Unlimited height lets the panel scroll.
             InfoLabel.MaximumSize = new Size(InfoLabelPanel.ClientSize.Width - SystemInformation.VerticalScrollBarWidth, Int32.MaxValue);
 
-            string Name = "default";
+            string startItemName = "default";
             // The start page is the item that has a default child element, otherwise the item
             // named "default".
             XmlNode Node = m_InfoDocument.SelectSingleNode("/infodialog/item[default]/name");
             if (Node != null)
-                Name = Node.InnerText;
+                startItemName = Node.InnerText;
 
             // Reuses the link handler with a synthetic link to show the start page.
-            InfoLabel_LinkClicked(sender, new LinkLabelLinkClickedEventArgs(new LinkLabel.Link(0, 0, Name)));
+            InfoLabel_LinkClicked(sender, new LinkLabelLinkClickedEventArgs(new LinkLabel.Link(0, 0, startItemName)));
         }
 
         private void InfoLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
