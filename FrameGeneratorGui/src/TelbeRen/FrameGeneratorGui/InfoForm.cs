@@ -26,7 +26,7 @@ namespace TelbeRen.FrameGeneratorGui
                 m_InfoDocument = new XmlDocument();
                 // With no resolver, external DTDs and entities in the file are not fetched.
                 m_InfoDocument.XmlResolver = null;
-                // The Standard among ProgramFiles is used to use ProgramInformation.Standard and construct a file name. This seems reasonable.
+                // The pages lie in the standard's program folder, in a file named after the standard.
                 string path = Path.Combine(VFDirectories.ProgramFiles(ProgramInformation.Standard), ProgramInformation.Standard + "_Infodialog.xml");
                 m_InfoDocument.Load(path);
             }
