@@ -4,12 +4,10 @@ using TelbeRen.ValiFrame.Base.Services;
 using TelbeRen.ValiFrame.Instruments;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace TelbeRen.FrameGeneratorGui
