@@ -11,9 +11,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
     protected VFAgM8000 m_M8000;
     #endregion
     #region Constructor and destructor
-    public ErrorDetectorM8000(SataFrameGenerator frameGenerator, VFAgM8000 m8020, VFBoolean useFullAutoAlign) : base(frameGenerator, m8020, useFullAutoAlign)
+    public ErrorDetectorM8000(SataFrameGenerator frameGenerator, VFAgM8000 m8000, VFBoolean useFullAutoAlign) : base(frameGenerator, m8000, useFullAutoAlign)
     {
-      m_M8000 = m8020;
+      m_M8000 = m8000;
       // Each link speed gets its own bandwidth range; Gen2 and Gen3 double the Gen1 minimum,
       // default and maximum (Gen1 0.303/2.0/2.97 MHz, Gen3 1.212/8.0/11.88 MHz).
       m_CdrBandwidth[DataRateE.DataRate1_5G].MinLimit = 0.303e+6;
