@@ -46,11 +46,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             // When the reader cannot read counters while running, it is stopped for the read and
             // restarted afterwards.
-            bool wasRunning = !m_CustomBerReader.GetReadCounterWithoutStopSupported();
-            if (wasRunning) m_CustomBerReader.Stop();
+            bool stopForRead = !m_CustomBerReader.GetReadCounterWithoutStopSupported();
+            if (stopForRead) m_CustomBerReader.Stop();
             ErrorRatioMeasurementResult result = new ErrorRatioMeasurementResult();
             m_CustomBerReader.GetCounter(ref result.ReceivedCounter, ref result.ErrorCounter);
-            if (wasRunning) m_CustomBerReader.Start();
+            if (stopForRead) m_CustomBerReader.Start();
             return result;
         }
         /// <summary>
