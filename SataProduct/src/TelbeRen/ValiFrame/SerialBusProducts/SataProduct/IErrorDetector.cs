@@ -30,6 +30,6 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 		void ReSynchronize();
 
 		bool SupportsDataRate(DataRateE dataRate);
-		void UpdateCdrSymbolRate(bool value);
+		void UpdateCdrSymbolRate(bool dutSscEnabled);
 	}
 }
