@@ -403,18 +403,15 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
         private void CustomizeChannelButton_Click(object sender, EventArgs e)
         {
-            M8000IsiChannel[] initCalibratedCh = m_CalibratedChannels;
-            M8000IsiChannel[] initUserCh = m_UserChannels;
-
-            SATACustomChannelDialog customChannelDialog = new SATACustomChannelDialog(initCalibratedCh, initUserCh, m_Product.MaxDataRate);
+            SATACustomChannelDialog customChannelDialog = new SATACustomChannelDialog(m_CalibratedChannels, m_UserChannels, m_Product.MaxDataRate);
             // User channels change only on OK. The copy runs over m_UserChannels.Length, so the
             // returned array must be at least that long.
             if (customChannelDialog.ShowDialog() == DialogResult.OK)
             {
-                M8000IsiChannel[] tmpCh = customChannelDialog.GetCustomChannels();
+                M8000IsiChannel[] customChannels = customChannelDialog.GetCustomChannels();
                 for (int chn = 0; chn < m_UserChannels.Length; chn++)
                 {
-                    m_UserChannels[chn] = tmpCh[chn];
+                    m_UserChannels[chn] = customChannels[chn];
                 }
             }
             customChannelDialog.Dispose();
