@@ -424,9 +424,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         private void ApplySataCustomChannel()
         {
             m_EmulateIsi.Value = this.useInternalISIcheckBox.Checked;
-            foreach (var x in Enum.GetValues(typeof(DataRateE)))
+            foreach (DataRateE dataRate in Enum.GetValues(typeof(DataRateE)))
             {
-                this.Product.SataCustomChannels[(int)x] = this.Product.SataUserChannels[(int)x];
+                this.Product.SataCustomChannels[(int)dataRate] = this.Product.SataUserChannels[(int)dataRate];
             }
         }
 
