@@ -236,7 +236,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         /// <summary>
         /// Must match the group enabling in UpdateDialog.
         /// </summary>
-        private void BistActivationTypeComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        private void BistActivationSequenceComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             CustomSequenceGroupBox.Enabled = false;
             LegacySequenceGroupBox.Enabled = false;
@@ -840,7 +840,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             this.BistActivationSequenceComboBox.Name = "BistActivationSequenceComboBox";
             this.BistActivationSequenceComboBox.Size = new System.Drawing.Size(156, 24);
             this.BistActivationSequenceComboBox.TabIndex = 18;
-            this.BistActivationSequenceComboBox.SelectedIndexChanged += new System.EventHandler(this.BistActivationTypeComboBox_SelectedIndexChanged);
+            this.BistActivationSequenceComboBox.SelectedIndexChanged += new System.EventHandler(this.BistActivationSequenceComboBox_SelectedIndexChanged);
             // 
             // CustomSequenceGroupBox
             // 
