@@ -87,8 +87,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // Replace the data pattern with a placeholder; a sequence of built-in patterns only has none.
             if (savedPatterns.Count > 0)
             {
-                String dataPattern2 = Path.GetFileName(savedPatterns[savedPatterns.Count - 1]);
-                s = s.Replace(dataPattern2, @"[Pattern]");
+                String dataPatternFileName = Path.GetFileName(savedPatterns[savedPatterns.Count - 1]);
+                s = s.Replace(dataPatternFileName, @"[Pattern]");
             }
 
             // Write resulting sequence file to file.
