@@ -30,7 +30,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         }
 
         private decimal m_LastValidILoss;
-        private decimal m_LastValidIFrequency;
+        private decimal m_LastValidFrequency;
 
         private void InitGUI(M8000IsiChannel channel)
         {
@@ -41,7 +41,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_LastValidILoss = ILossNumUpDown.Value = (decimal)channel.GetInsertionLoss(2);
             // Channel frequencies are in Hz and the control shows GHz. For example, 8e9 Hz
             // displays as 8.00.
-            m_LastValidIFrequency = FrequencyNumUpDown.Value = (decimal)(channel.GetFrequency(2) / 1e9);
+            m_LastValidFrequency = FrequencyNumUpDown.Value = (decimal)(channel.GetFrequency(2) / 1e9);
             ILossNumUpDown.ValueChanged += ILossNumUpDown_ValueChanged;
             FrequencyNumUpDown.ValueChanged += ILossNumUpDown_ValueChanged;
         }
@@ -57,12 +57,12 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             {
                 CreateChannel();
                 m_LastValidILoss = ILossNumUpDown.Value;
-                m_LastValidIFrequency = FrequencyNumUpDown.Value;
+                m_LastValidFrequency = FrequencyNumUpDown.Value;
             }
             catch
             {
                 ILossNumUpDown.Value = m_LastValidILoss;
-                FrequencyNumUpDown.Value = m_LastValidIFrequency;
+                FrequencyNumUpDown.Value = m_LastValidFrequency;
             }
         }
 
