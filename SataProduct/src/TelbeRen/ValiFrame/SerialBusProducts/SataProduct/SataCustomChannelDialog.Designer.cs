@@ -95,7 +95,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             this.CancelButton.Text = "Cancel";
             this.CancelButton.UseVisualStyleBackColor = true;
             // 
-            // PCIe3AsicCustomChannelDialog
+            // SATACustomChannelDialog
             // 
             this.AcceptButton = this.ApplyButton;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -108,7 +108,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = "PCIe3AsicCustomChannelDialog";
+            this.Name = "SATACustomChannelDialog";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "ISI Channel Customization";
             this.ChannelTabs.ResumeLayout(false);
