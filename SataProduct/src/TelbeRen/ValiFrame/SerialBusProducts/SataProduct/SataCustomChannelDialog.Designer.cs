@@ -33,7 +33,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             this.Gen2Tab = new System.Windows.Forms.TabPage();
             this.Gen3Tab = new System.Windows.Forms.TabPage();
             this.ApplyButton = new System.Windows.Forms.Button();
-            this.CancelButton = new System.Windows.Forms.Button();
+            this.CancelDialogButton = new System.Windows.Forms.Button();
             this.ChannelTabs.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -85,15 +85,15 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             this.ApplyButton.UseVisualStyleBackColor = true;
             this.ApplyButton.Click += new System.EventHandler(this.ApplyButton_Click);
             // 
-            // CancelButton
+            // CancelDialogButton
             // 
-            this.CancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.CancelButton.Location = new System.Drawing.Point(121, 158);
-            this.CancelButton.Name = "CancelButton";
-            this.CancelButton.Size = new System.Drawing.Size(91, 30);
-            this.CancelButton.TabIndex = 14;
-            this.CancelButton.Text = "Cancel";
-            this.CancelButton.UseVisualStyleBackColor = true;
+            this.CancelDialogButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.CancelDialogButton.Location = new System.Drawing.Point(121, 158);
+            this.CancelDialogButton.Name = "CancelDialogButton";
+            this.CancelDialogButton.Size = new System.Drawing.Size(91, 30);
+            this.CancelDialogButton.TabIndex = 14;
+            this.CancelDialogButton.Text = "Cancel";
+            this.CancelDialogButton.UseVisualStyleBackColor = true;
             // 
             // SATACustomChannelDialog
             // 
@@ -102,7 +102,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackColor = System.Drawing.SystemColors.Control;
             this.ClientSize = new System.Drawing.Size(231, 203);
-            this.Controls.Add(this.CancelButton);
+            this.Controls.Add(this.CancelDialogButton);
             this.Controls.Add(this.ApplyButton);
             this.Controls.Add(this.ChannelTabs);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
@@ -122,7 +122,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         private System.Windows.Forms.TabPage Gen1Tab;
         private System.Windows.Forms.TabPage Gen2Tab;
         private System.Windows.Forms.Button ApplyButton;
-        private System.Windows.Forms.Button CancelButton;
+        private System.Windows.Forms.Button CancelDialogButton;
         private System.Windows.Forms.TabPage Gen3Tab;
     }
 }

@@ -81,7 +81,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             DialogResult = DialogResult.OK;
         }
 
-        private void CancelButton_Click(object sender, EventArgs e)
+        private void CancelDialogButton_Click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.Cancel;
         }
