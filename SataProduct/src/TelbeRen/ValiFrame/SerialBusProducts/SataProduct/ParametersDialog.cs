@@ -187,12 +187,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         }
 
         /// <summary>
-        /// Only data out channel 0 is asked. The cast goes through object, so a channel that does
-        /// not implement IM8000IsiOutChannel fails at run time, not at compile time.
+        /// Only data out channel 0 is asked.
         /// </summary>
         private bool CheckIsiEmulationAvailable(VFAgM8000 m8020a)
         {
-            return ((IM8000IsiOutChannel)(object)m8020a.GetDataOutChannel(0)).IsIsiAvailable();
+            return ((IM8000IsiOutChannel)m8020a.GetDataOutChannel(0)).IsIsiAvailable();
         }
     
 
