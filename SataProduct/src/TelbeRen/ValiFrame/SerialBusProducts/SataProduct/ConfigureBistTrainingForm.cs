@@ -107,7 +107,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct {
 			}
 		}
 
-		private void UseSelectedButton_Click(object sender, EventArgs e) {
+		private void CloseButton_Click(object sender, EventArgs e) {
 			Close();
 		}
 
@@ -200,7 +200,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct {
 			CloseButton.TabIndex = 5;
 			CloseButton.Text = "Close";
 			CloseButton.UseVisualStyleBackColor = true;
-			CloseButton.Click += new EventHandler(UseSelectedButton_Click);
+			CloseButton.Click += new EventHandler(CloseButton_Click);
 			//
 			// RemoveSettingButton
 			//
