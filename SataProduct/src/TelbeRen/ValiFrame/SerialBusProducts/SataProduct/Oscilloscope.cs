@@ -132,7 +132,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         internal void InitDeEmphasisCal(DataRateE dataRateEnum)
         {
             InitDso(dataRateEnum);
-            SetAquisition(dataRateEnum);
+            SetAcquisition(dataRateEnum);
 
             m_Dso.SetTimeBaseScale(0.1e-9);     // Temporarily, testing for Sj-RJ
 
@@ -154,7 +154,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         internal void InitSjCal(DataRateE dataRateEnum, double initDiffVoltage, IVFEzjitPlus ezjit)
         {
             InitDso(dataRateEnum);
-            SetAquisition(dataRateEnum);
+            SetAcquisition(dataRateEnum);
 
             m_Dso.SetTimeBaseScale(10e-6); // Initial setting enough for 500 k samples in 50 ms engine interval
 
@@ -185,7 +185,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         internal void InitForEyeHeightMeas(DataRateE dataRateEnum, bool useDeEmphasis)
         {
             InitDso(dataRateEnum);
-            SetAquisitionForEyeHeightMeas(dataRateEnum);
+            SetAcquisitionForEyeHeightMeas(dataRateEnum);
 
             var clockMethod = new VFScopeClockMethodSetup("SATA_Diff_Volt_Cal");
             clockMethod.Frequency = GetDataRateDouble(dataRateEnum);
@@ -212,7 +212,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         internal void InitIsiCal(DataRateE dataRateEnum, double initDiffVoltage)
         {
             InitDso(dataRateEnum);
-            SetAquisition(dataRateEnum);
+            SetAcquisition(dataRateEnum);
 
             // ISI cal uses sampled 00000000111111 sequence -> two tones
             m_Dso.SetTimeBaseScale((1.0 / GetDataRateDouble(dataRateEnum) / 10.0) * 1.5); // 0.15*UI
@@ -242,7 +242,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             InitDso(dataRateEnum);
 
-            SetAquisition(dataRateEnum);
+            SetAcquisition(dataRateEnum);
             m_Dso.SetTimeBaseScale(10e-6); // Initial setting enough for 500 k samples in 50 ms engine interval
             // Each input is scaled on its own before the differential math and its scaling are set
             // up.
@@ -271,7 +271,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             ezjit.SetDataLength(EzJitDataLengthModeE.Predefined, 0, 0, 4);
         }
 
-        private void SetAquisition(DataRateE dataRateEnum)
+        private void SetAcquisition(DataRateE dataRateEnum)
         {
             double historyMemoryDepthNoiseCalUi;
 
@@ -292,10 +292,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     throw new ArgumentOutOfRangeException();
             }
 
-            SetAquisitionSettings(historyMemoryDepthNoiseCalUi, dataRateEnum);
+            SetAcquisitionSettings(historyMemoryDepthNoiseCalUi, dataRateEnum);
         }
 
-        private void SetAquisitionForEyeHeightMeas(DataRateE dataRateEnum)
+        private void SetAcquisitionForEyeHeightMeas(DataRateE dataRateEnum)
         {
             double neededNoOfAcquisitions;
 
@@ -305,7 +305,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             historyMemoryDepthNoiseCalUi = 1E6; // Is Averages dependant! use 1E6 to set test given 500k UI app target
             // Acquisition settings must be applied before GetSamplePoints is read, because the
             // point count comes from the scope's current acquisition settings.
-            SetAquisitionSettings(historyMemoryDepthNoiseCalUi, dataRateEnum);
+            SetAcquisitionSettings(historyMemoryDepthNoiseCalUi, dataRateEnum);
             // Sample points per acquisition times 5E6 divided by the bit rate; for example, 1E6
             // points at 6E9 gives about 833333, and divided by 1E6 UI and rounded up gives one
             // acquisition.
@@ -315,7 +315,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             m_NumAcquisitions = (uint)Math.Ceiling(neededNoOfAcquisitions / historyMemoryDepthNoiseCalUi);
         }
 
-        private void SetAquisitionSettings(double numberOfUi, DataRateE dataRateEnum)
+        private void SetAcquisitionSettings(double numberOfUi, DataRateE dataRateEnum)
         {
             double srsMinFreq;
             double xUrMinFreq;
@@ -339,7 +339,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // A list of candidate settings passed in a single call, grouped by ENOB and sample
             // rate, each built from the same UI count and data rate.
-            AcquisitionSettings[] aquisitionSettings =
+            AcquisitionSettings[] acquisitionSettings =
             {
                 // ENOB 2
                 AcquisitionSettings.FromNumberOfUi(srsMinFreq, 40E9, numberOfUi, GetDataRateDouble(dataRateEnum)),
@@ -359,7 +359,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 AcquisitionSettings.FromNumberOfUi(uxrMinFreq, 32E9, numberOfUi, GetDataRateDouble(dataRateEnum)),
             };
 
-            m_Dso.SetAcquisition(aquisitionSettings);
+            m_Dso.SetAcquisition(acquisitionSettings);
         }
 
         private void AutoScaleDifferential(double initialRange)
@@ -519,14 +519,14 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             }
         }
 
-        private AcquisitionSettings GetAcqisitionSettings()
+        private AcquisitionSettings GetAcquisitionSettings()
         {
             return m_Dso.GetCurrentAcquisitionSettings();
         }
 
         private double GetSamplePoints()
         {
-            return GetAcqisitionSettings().NumberOfSamples;
+            return GetAcquisitionSettings().NumberOfSamples;
         }
 
         /// <summary>
