@@ -366,7 +366,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             // Nothing is sent to the instrument when it is not connected.
             if (m_Dso.DoNotConnect) return;
-            var temp = m_Dso.GetPoints();
+            var previousPoints = m_Dso.GetPoints();
             var sampleRate = m_Dso.GetSampleRate();
             // Shortens the record to 0.5 us of samples for a faster measurement; the previous
             // point count is saved and put back at the end.
@@ -401,7 +401,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(20));
             m_Dso.SetAveraging(0);
             System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(20));
-            m_Dso.SetPoints(temp);
+            m_Dso.SetPoints(previousPoints);
         }
 
         internal void AutoScaleSource(double initialAmplitude)
