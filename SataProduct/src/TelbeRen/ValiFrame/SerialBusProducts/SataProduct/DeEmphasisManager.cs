@@ -98,14 +98,14 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         /// </summary>
         public double MinDeEmphasisCalibratedUpToDataRate(DataRateE maxDataRate)
         {
-            List<double> maxDeEmphasisValues = new List<double>(3);
+            List<double> minDeEmphasisValues = new List<double>(3);
             foreach (var dataRate in Enum.GetValues(typeof(DataRateE)))
             {
                 if ((DataRateE)dataRate > maxDataRate)
                     break;
-                maxDeEmphasisValues.Add(MinDeEmphasisCalibrated((DataRateE)dataRate));
+                minDeEmphasisValues.Add(MinDeEmphasisCalibrated((DataRateE)dataRate));
             }
-            return maxDeEmphasisValues.Max();
+            return minDeEmphasisValues.Max();
         }
 
         public double MaxDeEmphasisUncalibrated
