@@ -168,11 +168,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             }
 
             List<VFValue> values = new List<VFValue>();
-            foreach (string director in Directory.GetDirectories(m_SataCalRoot))
+            foreach (string directory in Directory.GetDirectories(m_SataCalRoot))
             {
                 VFValue value = new VFValue(0.0, UnitType.DeEmphasisInDb);
                 // Keeps only the last path segment, so only the folder's own name is parsed.
-                if (value.FromString(director.Substring(director.LastIndexOf(Path.DirectorySeparatorChar) + 1)))
+                if (value.FromString(directory.Substring(directory.LastIndexOf(Path.DirectorySeparatorChar) + 1)))
                 {
                     values.Add(value);
                 }
