@@ -99,11 +99,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         public double MinDeEmphasisCalibratedUpToDataRate(DataRateE maxDataRate)
         {
             List<double> minDeEmphasisValues = new List<double>(3);
-            foreach (var dataRate in Enum.GetValues(typeof(DataRateE)))
+            foreach (DataRateE dataRate in Enum.GetValues(typeof(DataRateE)))
             {
-                if ((DataRateE)dataRate > maxDataRate)
+                if (dataRate > maxDataRate)
                     break;
-                minDeEmphasisValues.Add(MinDeEmphasisCalibrated((DataRateE)dataRate));
+                minDeEmphasisValues.Add(MinDeEmphasisCalibrated(dataRate));
             }
             return minDeEmphasisValues.Max();
         }
@@ -146,11 +146,11 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         public double MaxDeEmphasisCalibratedUpToDataRate(DataRateE maxDataRate)
         {
             List<double> maxDeEmphasisValues = new List<double>(3);
-            foreach (var dataRate in Enum.GetValues(typeof(DataRateE)))
+            foreach (DataRateE dataRate in Enum.GetValues(typeof(DataRateE)))
             {
-                if ((DataRateE)dataRate > maxDataRate)
+                if (dataRate > maxDataRate)
                     break;
-                maxDeEmphasisValues.Add(MaxDeEmphasisCalibrated((DataRateE)dataRate));
+                maxDeEmphasisValues.Add(MaxDeEmphasisCalibrated(dataRate));
             }
             return maxDeEmphasisValues.Min();
         }
