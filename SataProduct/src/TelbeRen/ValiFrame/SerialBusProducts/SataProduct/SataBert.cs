@@ -268,7 +268,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                     }
                     else
                     {
-                        // GenericGen2A scripts exist only for the M8040A and M8020A, and other
+                        // Automatic activation scripts exist only for the M8040A and M8020A, and other
                         // generators fail here before anything is loaded.
                         throw new NotSupportedException();
                     }
@@ -281,7 +281,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
 
             }
-            // With neither a GenericGen2A nor a Custom activation setting, a BIST sequence reaches
+            // With neither an Automatic nor a Custom activation sequence, a BIST sequence reaches
             // this point with a null script.
             m_FrameGenerator.SetScript(sequenceScript, "");
             m_Sequence = sequence;
