@@ -1237,7 +1237,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 			if (BistActivationSequence.Value == BistActivationSequenceE.Legacy)
 			{
 				m_FramedCompNumAligns.SetVisibleEnumValues(new List<FramedCompNumAligns> { FramedCompNumAligns._2, FramedCompNumAligns._4 });
-				if ((int)m_FramedCompNumAligns.Value > 4)
+				if (m_FramedCompNumAligns.Value > FramedCompNumAligns._4)
 				{
 					m_FramedCompNumAligns.Value = FramedCompNumAligns._4;
 				}
