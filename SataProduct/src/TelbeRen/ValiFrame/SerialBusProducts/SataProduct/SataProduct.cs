@@ -1515,9 +1515,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 		/// </summary>
 		void AddInsertionLossProperties(VFProcedureSubset subset, M8000IsiChannel channel)
 		{
-			VFString sataCustomChannelIndex = new VFString("ISI Channel", channel.ToString());
-			sataCustomChannelIndex.AccessRights.SetValues(VFAccessRights.ReadOnlyVisibleInReport);
-			subset.Properties.Add(sataCustomChannelIndex);
+			VFString isiChannelProperty = new VFString("ISI Channel", channel.ToString());
+			isiChannelProperty.AccessRights.SetValues(VFAccessRights.ReadOnlyVisibleInReport);
+			subset.Properties.Add(isiChannelProperty);
 		}
 
 		/// <summary>
