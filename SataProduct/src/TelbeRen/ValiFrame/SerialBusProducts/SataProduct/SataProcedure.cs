@@ -676,7 +676,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
         public SataProduct Product => (SataProduct) base.Product;
         protected TelbeRen.ValiFrame.Stations.SataStation Station => (TelbeRen.ValiFrame.Stations.SataStation)base.Station;
-        protected TelbeRen.ValiFrame.Instruments.SataFrameGenerator FrameGenerator => (Station).FrameGenerator;
+        protected TelbeRen.ValiFrame.Instruments.SataFrameGenerator FrameGenerator => Station.FrameGenerator;
 
         #endregion
     }
