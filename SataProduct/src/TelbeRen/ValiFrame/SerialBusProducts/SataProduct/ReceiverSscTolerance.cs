@@ -348,30 +348,30 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         private double GetSimulatedErrorCounter()
         {
             // Some linear estimation values to simulate SSC dependent CDR jitter tolerance 
-            double[,] coordinades = new double[,] { {0, 6000 }, {2000, 5500 }, {4000, 5400}, {6000, 5381 }, {8000, 5361 }, {10000, 5356 }, {12000, 5351 }, {14000, 5351 }, {16000, 5351 }, {18000, 5351 }, {20000, 5341 }, {22000, 5331 }, {24000, 5331 }, {26000, 5331 }, {28000, 5331 }, {30000, 5251 }, {32000, 5231 }, {34000, 5071 }, {36000, 4991 }, {38000, 4991 }, {40000, 4991 }, {42000, 4991 }, {44000, 4991 }, {46000, 5001 }, {48000, 5031 }, {50000, 5011 }, {52000, 5041 }, {54000, 5061 }, {56000, 5091 }, {58000, 5101 }, {60000, 5171 }, {62000, 5201 }, {64000, 5171 }, {66000, 5161 } };
+            double[,] coordinates = new double[,] { {0, 6000 }, {2000, 5500 }, {4000, 5400}, {6000, 5381 }, {8000, 5361 }, {10000, 5356 }, {12000, 5351 }, {14000, 5351 }, {16000, 5351 }, {18000, 5351 }, {20000, 5341 }, {22000, 5331 }, {24000, 5331 }, {26000, 5331 }, {28000, 5331 }, {30000, 5251 }, {32000, 5231 }, {34000, 5071 }, {36000, 4991 }, {38000, 4991 }, {40000, 4991 }, {42000, 4991 }, {44000, 4991 }, {46000, 5001 }, {48000, 5031 }, {50000, 5011 }, {52000, 5041 }, {54000, 5061 }, {56000, 5091 }, {58000, 5101 }, {60000, 5171 }, {62000, 5201 }, {64000, 5171 }, {66000, 5161 } };
 
             double pointInterpolated;
             int i = 0;
 
             // The array has two columns, so Length / 2 is the row count. The loop stops at the
             // first row whose frequency is above the generator's current SSC frequency.
-            for (; i < coordinades.Length / 2; i++)
+            for (; i < coordinates.Length / 2; i++)
             {
-                if(coordinades[i,0] > FrameGenerator.SscFrequency) break;
+                if(coordinates[i,0] > FrameGenerator.SscFrequency) break;
             }
 
             if(i == 0) // Below start point
             {
-                pointInterpolated = coordinades[1, 0];
+                pointInterpolated = coordinates[1, 0];
             }
-            else if(i == coordinades.Length / 2) //After end 
+            else if(i == coordinates.Length / 2) //After end 
             {
-                pointInterpolated = coordinades[i - 1, 1];
+                pointInterpolated = coordinates[i - 1, 1];
             }
             else
             {
                 // Calculate interpolated value
-                pointInterpolated = (coordinades[i, 1] - coordinades[i - 1, 1]) / (coordinades[i, 0] - coordinades[i - 1, 0]) * (FrameGenerator.SscFrequency - coordinades[i, 0]) + coordinades[i, 1];
+                pointInterpolated = (coordinates[i, 1] - coordinates[i - 1, 1]) / (coordinates[i, 0] - coordinates[i - 1, 0]) * (FrameGenerator.SscFrequency - coordinates[i, 0]) + coordinates[i, 1];
             }
 
             // Gives each simulated point a measurement duration.
