@@ -243,7 +243,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         /// </summary>
         protected double GetSimulatedErrorCounter()
         {
-            double[,] frequncyLevelPairs = {
+            double[,] frequencyLevelPairs = {
                               {      1000000 , 1.001 },
                               {      1092000 , 1.001 },
                               {      1192000 , 1.001 },
@@ -302,21 +302,21 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // Length counts every element of the two-column array, so Length / 2 is the number of
             // rows. The loop stops at the first row whose frequency is above the current SJ
             // frequency.
-            for(i = 0; i < frequncyLevelPairs.Length / 2; ++i)
+            for(i = 0; i < frequencyLevelPairs.Length / 2; ++i)
             {
-                if(frequncyLevelPairs[i, 0] > m_ReceiverProcedure.SJFreq)
+                if(frequencyLevelPairs[i, 0] > m_ReceiverProcedure.SJFreq)
                     break;
             }
             // Frequencies below the first row or above the last row are clamped to the end level.
             // For example, 90 MHz gives 0.601.
             if(i == 0)
-                ResultRatio = frequncyLevelPairs[0, 1];
-            else if(i == frequncyLevelPairs.Length / 2)
-                ResultRatio = frequncyLevelPairs[i - 1, 1];
+                ResultRatio = frequencyLevelPairs[0, 1];
+            else if(i == frequencyLevelPairs.Length / 2)
+                ResultRatio = frequencyLevelPairs[i - 1, 1];
             else
-                ResultRatio = (frequncyLevelPairs[(i), 1] - frequncyLevelPairs[(i - 1), 1])
-                        / (frequncyLevelPairs[(i), 0] - frequncyLevelPairs[(i - 1), 0])
-                        * (m_ReceiverProcedure.SJFreq - frequncyLevelPairs[i, 0]) + frequncyLevelPairs[i, 1];
+                ResultRatio = (frequencyLevelPairs[(i), 1] - frequencyLevelPairs[(i - 1), 1])
+                        / (frequencyLevelPairs[(i), 0] - frequencyLevelPairs[(i - 1), 0])
+                        * (m_ReceiverProcedure.SJFreq - frequencyLevelPairs[i, 0]) + frequencyLevelPairs[i, 1];
             System.Threading.Thread.Sleep(100); //make offline mode more realistic
 
             // A tolerated level above the applied SJ gives no errors. Otherwise half the frames
