@@ -297,7 +297,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                               {     80000000 , 0.601 }
             };
 
-            double ResultRatio;
+            double toleratedLevel;
             int i;
             // Length counts every element of the two-column array, so Length / 2 is the number of
             // rows. The loop stops at the first row whose frequency is above the current SJ
@@ -310,18 +310,18 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // Frequencies below the first row or above the last row are clamped to the end level.
             // For example, 90 MHz gives 0.601.
             if(i == 0)
-                ResultRatio = frequencyLevelPairs[0, 1];
+                toleratedLevel = frequencyLevelPairs[0, 1];
             else if(i == frequencyLevelPairs.Length / 2)
-                ResultRatio = frequencyLevelPairs[i - 1, 1];
+                toleratedLevel = frequencyLevelPairs[i - 1, 1];
             else
-                ResultRatio = (frequencyLevelPairs[(i), 1] - frequencyLevelPairs[(i - 1), 1])
+                toleratedLevel = (frequencyLevelPairs[(i), 1] - frequencyLevelPairs[(i - 1), 1])
                         / (frequencyLevelPairs[(i), 0] - frequencyLevelPairs[(i - 1), 0])
                         * (m_ReceiverProcedure.SJFreq - frequencyLevelPairs[i, 0]) + frequencyLevelPairs[i, 1];
             System.Threading.Thread.Sleep(100); //make offline mode more realistic
 
             // A tolerated level above the applied SJ gives no errors. Otherwise half the frames
             // are reported as errors, which fails unless the allowed count is at least that high.
-            if(ResultRatio > m_ReceiverProcedure.SJLevel)
+            if(toleratedLevel > m_ReceiverProcedure.SJLevel)
                 return 0.0;
             else
                 return m_NoOfFrames.Value / 2;
