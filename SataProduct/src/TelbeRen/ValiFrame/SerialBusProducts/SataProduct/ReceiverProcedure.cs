@@ -42,7 +42,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 // InstrumentUsageValueChanged when that value changes.
                 if (Product.UsePowerSwitchAutomation.Value == true)
                 {
-                    instruments.Add((IVFInstrument)Station.PowerSwitch);
+                    instruments.Add(Station.PowerSwitch);
                 }
                 return instruments;
             }
@@ -340,7 +340,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             {
                 // Without forced retraining, a locked analyzer that also receives error-free data
                 // means the link still holds, and nothing is retrained.
-                if ((((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).GetAnalyzerState() == AnalyzerState.Locked) && IsValidDataReceived())
+                if ((FrameGenerator.GetAnalyzerState() == AnalyzerState.Locked) && IsValidDataReceived())
                 {
                     return true;
                 }
@@ -383,7 +383,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // is confirmed active.
             if (!Product.ForceRetraining.Value &&
                 ((Product.Bert.Sequence == SequenceE.Bist && Product.Bert.Pattern ==PatternE.CTS) ||
-                 ((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).GetSequencerState() == Product.Bert.FirstDataBlockNo))
+                 FrameGenerator.GetSequencerState() == Product.Bert.FirstDataBlockNo))
             {
                 if (CheckLoopbackActive())
                 {
@@ -501,7 +501,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             if (Station.BistControl == RxTestBistControlE.Automated)
             {
-                ((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).RestartSequencer();       // Puts DUT in Isolated state
+                FrameGenerator.RestartSequencer();       // Puts DUT in Isolated state
             }
             else if (Station.BistControl == RxTestBistControlE.NoAutomatedBist)
             {
@@ -518,7 +518,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         {
             if (Station.BistControl == RxTestBistControlE.Automated)
             {
-                ((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).BreakSequencerLoop();
+                FrameGenerator.BreakSequencerLoop();
             }
             else if (Station.BistControl == RxTestBistControlE.NoAutomatedBist)
             {
@@ -550,7 +550,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             {
                 // Polling is every 200 ms up to the timeout. On a match a further 2 s pass before
                 // returning, so success can take up to about timeout + 2 s.
-                if (((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).GetSequencerState() == Product.Bert.FirstDataBlockNo)
+                if (FrameGenerator.GetSequencerState() == Product.Bert.FirstDataBlockNo)
                 {
                     Thread.Sleep(2000);     // Allow the DUT to lock on found random data.
                     return true;
@@ -589,10 +589,10 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // Only the Unlocked state gets a second look after 2 s. Any other analyzer state goes
             // straight on to the frame check.
-            if (((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).GetAnalyzerState() == AnalyzerState.Unlocked)
+            if (FrameGenerator.GetAnalyzerState() == AnalyzerState.Unlocked)
             {
                 Thread.Sleep(2000);
-                if (((TelbeRen.ValiFrame.Instruments.FrameGenerator)FrameGenerator).GetAnalyzerState() == AnalyzerState.Unlocked)
+                if (FrameGenerator.GetAnalyzerState() == AnalyzerState.Unlocked)
                 {
                     return false;
                 }
