@@ -755,15 +755,15 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         /// </summary>
         public override string GetConnectionName()
         {
-            // usGen3DutLane is the inverse of IsGen3UHost.
-            bool usGen3DutLane = !IsGen3UHost;
+            // useGen3DutLane is the inverse of IsGen3UHost.
+            bool useGen3DutLane = !IsGen3UHost;
             return SataConnectionGenerator.GetRxTestConnectionName(DataRateEnum,
                                                                   Product.UutType.ToString(),
                                                                   Station.DataGeneratorType,
                                                                   Station.ErrorDetectorType,
                                                                   Product.UseDeEmphasis.Value,
                                                                   m_UseSwitch,
-                                                                  usGen3DutLane,
+                                                                  useGen3DutLane,
                                                                   Product.UseBistTrigger.Value);
         }
     }
