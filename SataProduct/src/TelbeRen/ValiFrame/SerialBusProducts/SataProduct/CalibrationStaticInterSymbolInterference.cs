@@ -88,7 +88,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             // promoted and saved when it is in range.
             if( ( m_InterSymbolInterferenceSpec.MinAbsolute.Value <= measuredUI ) && ( measuredUI <= m_InterSymbolInterferenceSpec.MaxAbsolute.Value ) )
             {
-                ((VFCalTable) FrameGenerator.StaticIsiCalTable).CopyToInitialCalTable();
+                FrameGenerator.StaticIsiCalTable.CopyToInitialCalTable();
                 SaveCalTable( FrameGenerator.StaticIsiCalTable, true );
 
                 Result.Value = ProcedureResultType.Passed;
