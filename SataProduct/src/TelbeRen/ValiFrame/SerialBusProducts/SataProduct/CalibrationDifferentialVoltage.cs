@@ -89,9 +89,9 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
             double maxMeasuredVoltage = MeasureVoltage(MaxDiffVoltageHardwareLimit, true);
 
             // calculate gain and offset correction coefficients
-            double inputIncorrectionFactor = MaxDiffVoltageHardwareLimit / maxMeasuredVoltage;
+            double inputCorrectionFactor = MaxDiffVoltageHardwareLimit / maxMeasuredVoltage;
             Log.Info("Max Measured Voltage = " + maxMeasuredVoltage + " V");
-            Log.Info("Scale Factor = " + inputIncorrectionFactor);
+            Log.Info("Scale Factor = " + inputCorrectionFactor);
 
             // calculate maximum diff amplitude to set
             if (m_IgnoreVoltageLimits)
@@ -103,16 +103,16 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 // Stops 10 % above the spec maximum after scaling by the measured gain, clamped to
                 // the hardware limit. Example: spec 0.6 V and factor 1.2 give 0.792 V, unless the
                 // limit is lower.
-                m_StopSetVoltage = Math.Min(m_DiffVoltageSpec.MaxAbsolute.Value * inputIncorrectionFactor * 1.1, MaxDiffVoltageHardwareLimit);
+                m_StopSetVoltage = Math.Min(m_DiffVoltageSpec.MaxAbsolute.Value * inputCorrectionFactor * 1.1, MaxDiffVoltageHardwareLimit);
             }
 
             // Expected eye height at the stop point, used to size the Y axis of the live graph.
-            m_StopMeasuredVoltage = m_StopSetVoltage / inputIncorrectionFactor;
+            m_StopMeasuredVoltage = m_StopSetVoltage / inputCorrectionFactor;
             Log.Info("Expected Max Calibrated Voltage = " + m_StopMeasuredVoltage + "V");
 
             // Aborts the run if the eye at full amplitude is under 102 % of the spec minimum, and
             // only warns between 102 % and 110 %.
-            if ((inputIncorrectionFactor < 0) || (maxMeasuredVoltage < m_DiffVoltageSpec.MinAbsolute.Value * 1.02))
+            if ((inputCorrectionFactor < 0) || (maxMeasuredVoltage < m_DiffVoltageSpec.MinAbsolute.Value * 1.02))
             {
                 Log.Critical("Eye height too small for reasonable calibration. Please check connections!");
                 return false;
