@@ -346,9 +346,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         /// </summary>
         private double MeasureVoltage(double diffVoltage, bool fast = false)
         {
-            diffVoltage = MeasureEyeHeight(diffVoltage);
-
-            return diffVoltage;
+            return MeasureEyeHeight(diffVoltage);
         }
 
         /// <summary>
