@@ -167,7 +167,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 {
                     m_SetVoltage = m_StopSetVoltage;
                 }
-                StepMessage = "Set Voltage = " + string.Format("{0:F0} mV", Math.Round(m_SetVoltage * 1000)); ;
+                StepMessage = "Set Voltage = " + string.Format("{0:F0} mV", Math.Round(m_SetVoltage * 1000));
                 FireNextStepRequest();
             }
             else
