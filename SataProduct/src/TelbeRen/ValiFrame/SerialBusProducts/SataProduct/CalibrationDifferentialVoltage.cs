@@ -232,8 +232,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
 
             // Define curves
             // -------------
-            m_GraphTable.AddXColumn("Set Voltage", 0, (int)UnitType.Voltage);
-            m_GraphTable.AddY1Plot("Measured Voltage", 0, (int)UnitType.Voltage, false);
+            m_GraphTable.AddXColumn("Set Voltage", 0, 6);
+            m_GraphTable.AddY1Plot("Measured Voltage", 0, 6, false);
 
             // Test conditions
             // ---------------
