@@ -204,8 +204,7 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 SetSinusoidalJitter(m_SetJitterRange.Current, m_FrequencyList[freqIndex]);
                 Thread.Sleep(500);
 
-                double jitterValue = 0d;
-                jitterValue = MeasureSinusoidalJitterUI();
+                double jitterValue = MeasureSinusoidalJitterUI();
                 if (double.IsNaN(jitterValue))
                 {
                     extrapolate = true;
