@@ -114,25 +114,25 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
         m_GraphTable.AddParameter("ISI Channel", VFCalTable.InstrumentToParameter(m_VariableIsiChannel), true);
       }
       double maxIsi;
-      double maxTj;
+      double maxMeasuredIsi;
       if (fromCaldata)
       {
         double lastIsi; 
-        double lastTj;
+        double lastMeasuredIsi;
         // Axes get 10 % headroom and are rounded up. A last point of 78 % gives 78*1.1/5 = 17.16,
         // then 18*5 = 90 %. A value of 0.93 UI gives 51.15, then 52*0.02 = 1.04 UI.
-        FrameGenerator.VariableIsiCalTable.GetInitial(FrameGenerator.VariableIsiCalTable.CountInitial - 1, out lastIsi, out lastTj);
+        FrameGenerator.VariableIsiCalTable.GetInitial(FrameGenerator.VariableIsiCalTable.CountInitial - 1, out lastIsi, out lastMeasuredIsi);
         maxIsi = Math.Ceiling(lastIsi * 1.1 / 5) * 5;
-        maxTj = Math.Ceiling(lastTj * 1.1 / 0.02) * 0.02;
+        maxMeasuredIsi = Math.Ceiling(lastMeasuredIsi * 1.1 / 0.02) * 0.02;
       }
       else
       {
         maxIsi = m_MaxSetIsi;
         // The Y axis sits just above the 0.9 UI stop level.
-        maxTj = m_StopMeasuredIsi + 0.05;
+        maxMeasuredIsi = m_StopMeasuredIsi + 0.05;
       }
       m_GraphTable.DefineXAxis("Set ISI", 0, maxIsi, UnitType.Percentage, 0);
-      m_GraphTable.DefineY1Axis("Measured ISI", 0, maxTj, UnitType.UnitInterval, -3);
+      m_GraphTable.DefineY1Axis("Measured ISI", 0, maxMeasuredIsi, UnitType.UnitInterval, -3);
       m_GraphTable.AddXColumn("Set ISI", 1, 8);
       m_GraphTable.AddY1Plot("Measured ISI", 1, 8);
 
