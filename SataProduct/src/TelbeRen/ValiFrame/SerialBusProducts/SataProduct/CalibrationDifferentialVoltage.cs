@@ -222,8 +222,8 @@ namespace TelbeRen.ValiFrame.SerialBusProducts.SataProduct
                 voltageX = m_StopSetVoltage;
                 voltageY = m_StopMeasuredVoltage * 1.1;
             }
-            // Rounds up to the next 0.1 V above the value. Example: 0.734 becomes 0.8, and an
-            // exact 0.7 becomes 0.8.
+            // Rounds up to the next 0.1 V above the value. Example: 0.734 becomes 0.8. On an exact
+            // multiple the floating-point remainder decides: 0.4 becomes 0.5, but 0.7 stays 0.7.
             voltageX = Math.Round(voltageX - (voltageX % 0.1) + 0.1, 3);
             voltageY = Math.Round(voltageY - (voltageY % 0.1) + 0.1, 3);
 
